@@ -1,0 +1,14 @@
+namespace Evritra.Voice.VoiceViewModel
+{
+    /// <summary>
+    /// Explicit values keep each action's number fixed if members are reordered.
+    /// </summary>
+    public enum ActionType
+    {
+        LoadAudio = 0,
+        
+        LoadTrans = 1,
+        
+        OfflineTrans = 2,
+    }
+}

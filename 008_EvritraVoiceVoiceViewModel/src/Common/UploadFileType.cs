@@ -1,0 +1,13 @@
+using Evritra.Voice.Common;
+using Evritra.Voice.CommonDataModel;
+
+namespace Evritra.Voice.VoiceViewModel.Common
+{
+    /// <summary>
+    /// Explicit value keeps the number stable if more types are added.
+    /// </summary>
+    public enum UploadFileType
+    {
+        Picture = 0
+    }
+}

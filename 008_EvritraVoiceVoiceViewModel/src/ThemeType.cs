@@ -1,0 +1,12 @@
+namespace Evritra.Voice.VoiceViewModel
+{
+    /// <summary>
+    /// UI theme.
+    /// </summary>
+    public enum ThemeType
+    {
+        Light,
+        Dark,
+        HighConstrast
+    }
+}
