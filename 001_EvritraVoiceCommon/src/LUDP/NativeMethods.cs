@@ -66,7 +66,7 @@ namespace Evritra.Voice.Common.LUDP
         public static int Initialize2(IntPtr hWnd, LUDP_CONFIG config)
         {
             IntPtr p = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(LUDP_CONFIG)));
-            Marshal.StructureToPtr(config, p, true);
+            Marshal.StructureToPtr(config, p, false);
             int ret = initialize2(hWnd, p);
             Marshal.FreeHGlobal(p);
             return ret;

@@ -1,13 +1,9 @@
-using Evritra.Voice.CommonDataModel;
-using Evritra.Voice.Common;
-using System.Security.Cryptography.X509Certificates;
-
-namespace Evritra.Voice.VoiceViewModel
+namespace Evritra.Voice.Common
 {
     /// <summary>
     /// Package kind on the message channel; values fit in a single header byte.
     /// </summary>
-    internal enum PackageType
+    public enum PackageType
     {
         Request = 0x00,
         Response = 0x01,
@@ -18,7 +14,7 @@ namespace Evritra.Voice.VoiceViewModel
     /// <summary>
     /// Header of a channel package; contentLength gives the size of the body that follows.
     /// </summary>
-    internal struct ChannelPackageHeader
+    public struct ChannelPackageHeader
     {
         public byte flag;
         /// <summary>
