@@ -18,6 +18,10 @@ namespace Evritra.Voice.Common
         /// Device name for the render side.
         /// </summary>
         public string RenderDeviceName { get; set; }
+        /// <summary>
+        /// Passed to the engine as the session's user parameter.
+        /// </summary>
+        public int Duration { get; set; }
     }
     #endregion
 

@@ -11,6 +11,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Windows;
 using Evritra.CertificateValidation;
 using Evritra.Voice.Common;
+using TrustStatus = Evritra.CertificateValidation.TrustStatus;
 
 namespace SmartMeetingWatchDog;
 

@@ -367,7 +367,7 @@ namespace Evritra.Voice.VoiceEngine
         {
             EngineEvent?.Invoke(this, new EngineEventArgs()
             {
-                Type = EngineEventType.VSI_PROPERTY,
+                Type = EngineEventType.VsiInitial,
                 Args = vsiProperty
             });
         }
@@ -483,7 +483,7 @@ namespace Evritra.Voice.VoiceEngine
             // message is dropped.
             EngineEvent?.Invoke(this, new EngineEventArgs()
             {
-                Type = EngineEventType.SEND_MESSAGE,
+                Type = EngineEventType.TextMessage,
                 Args = message
             }); ;
         }

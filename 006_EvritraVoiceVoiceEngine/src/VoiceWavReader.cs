@@ -62,9 +62,9 @@ namespace Evritra.Voice.VoiceEngine
                     // data 2000 and RIFF size 2038.
                     Int2ByteArray((filesize - datasz / 2), ref fileSize);
                     Int2ByteArray(datasz / 2, ref datasize);
-                    // Only the low bytes are set; the block-align field is copied unchanged from
-                    // the stereo header.
+                    // Only the low bytes are set: one channel of 16-bit samples, 2 bytes a block.
                     numchannels[0] = 1;
+                    block[0] = 2;
                     Int2ByteArray(ByteArray2Int(bytespersec) / 2, ref bytespersec);
                     bitspersample[0] = 16;
 

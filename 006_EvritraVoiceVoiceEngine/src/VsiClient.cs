@@ -294,9 +294,6 @@ namespace Evritra.Voice.VoiceEngine
                 return false;
             }
 
-            _webSocketClient = new ClientWebSocket();
-            // The auth token is passed as a websocket subprotocol, not as a header.
-            _webSocketClient.Options.AddSubProtocol(_activeToken);
             _cancellationTokenSource = new CancellationTokenSource();
 
             // if failed,retry 3 times;
@@ -304,10 +301,14 @@ namespace Evritra.Voice.VoiceEngine
             {
                 try
                 {
+                    // A ClientWebSocket connects only once, so each attempt takes a new one.
+                    _webSocketClient?.Dispose();
+                    _webSocketClient = new ClientWebSocket();
+                    // The auth token is passed as a websocket subprotocol, not as a header.
+                    _webSocketClient.Options.AddSubProtocol(_activeToken);
                     Uri uri = new Uri(wsUrl);
                     Logger.Instance.Info(LogCategory, "Connect", string.Format("the  {0} time", i));
-                    // Waits at most 10 s per attempt. A timeout leaves the same ClientWebSocket in
-                    // use for the next try.
+                    // Waits at most 10 s per attempt.
                     if (_webSocketClient.ConnectAsync(uri, _cancellationTokenSource.Token).Wait(REUQEST_WAIT_TIMEOUT))
                     {
                         string msg = RecvMessage();

@@ -63,14 +63,10 @@ namespace TMAUpdate.Common
     public enum UpdateErrorCode
     {
         Succeed = 0,
-        /// <summary>
-        /// ERR_Download_Failed and ERR_Install_Failed have the same value, 1006, so a numeric code
-        /// alone cannot tell them apart.
-        /// </summary>
         ERR_NoUpdateInfo = 1004,
         ERR_NoLocalFileInfo = 1005,
         ERR_Download_Failed = 1006,
-        ERR_Install_Failed = 1006,
+        ERR_Install_Failed = 1007,
         ERR_Unknow = 1100
     }
 

@@ -3,12 +3,12 @@ using log4net.Plugin;
 using Evritra.Voice.Common;
 using Microsoft.Win32;
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Xml;
-using TMAUpdate.UpgradeModel;
 
 namespace Evritra.Voice.MeetingAssistant.Upgrade
 {
@@ -19,9 +19,21 @@ namespace Evritra.Voice.MeetingAssistant.Upgrade
     public class UpgradeChecker
     {
         private const string ClassName = "UpgradeChecker";
-        private readonly string _testUpdateInfoUrl = "https://downloads.vendor.example/dtsw/test/MeetingAssistant/MeetingAssistant.xml";
-        private readonly string _updateInfoUrl = "https://downloads.vendor.example/dtsw/MeetingAssistant/MeetingAssistant.xml";
+        private readonly string _testUpdateInfoUrl = UpdateServerURL + "dtsw/test/MeetingAssistant/MeetingAssistant.xml";
+        private readonly string _updateInfoUrl = UpdateServerURL + "dtsw/MeetingAssistant/MeetingAssistant.xml";
         private const int HttpRequestTimeout = 10*1000;
+
+        /// <summary>
+        /// The feed server: the "UpdateServerURL" app setting where one is given, else the release host.
+        /// </summary>
+        private static string UpdateServerURL
+        {
+            get
+            {
+                string url = ConfigurationManager.AppSettings["UpdateServerURL"];
+                return string.IsNullOrEmpty(url) ? "https://downloads.vendor.example/" : url.TrimEnd('/') + "/";
+            }
+        }
 
         public bool HasNewVersion = false;
 
@@ -36,7 +48,7 @@ namespace Evritra.Voice.MeetingAssistant.Upgrade
             try
             {
                 int d;
-                return InternetGetConnectedState(out d, 0);
+                return NativeHelper.InternetGetConnectedState(out d, 0);
             }
             catch (Exception e)
             {
