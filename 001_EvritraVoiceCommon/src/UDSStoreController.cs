@@ -79,12 +79,12 @@ namespace Evritra.Voice.Common
         /// If the create keeps succeeding while lookups keep returning 404, this recursion does not
         /// end.
         /// </summary>
-        public async Task<bool> GetRootId()
+        public async Task<string> GetRootId()
         {
             Logger.Instance.Info(ClassName, "GetRootId");
             if (!UDSAuth.Instance.IsAuthed)
             {
-                return false;
+                return null;
             }
             try
             {
@@ -94,7 +94,7 @@ namespace Evritra.Voice.Common
                 var result = await httpRequest.GetRequestAsync();
 
                 // After a failed create, control falls through to the original 404 result, which
-                // has an error, so the method returns false.
+                // has an error, so the method returns null.
                 if (result.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
                     Logger.Instance.Info(ClassName, $"Create a new folder");
@@ -123,7 +123,7 @@ namespace Evritra.Voice.Common
                     {
                         _rootFolderID = json["resourceId"].ToString();
                         Logger.Instance.Info(ClassName, "GetRootDir", _rootFolderID);
-                        return true;
+                        return _rootFolderID;
                     }
                 }
             }
@@ -132,7 +132,7 @@ namespace Evritra.Voice.Common
                 Logger.Instance.Error(ClassName, "GetRootDir", e.Message);
             }
 
-            return false;
+            return null;
         }
 
         public async Task<List<UDSFileInfo>> ListFolder()

@@ -385,11 +385,11 @@ namespace MeetingAssistantService
         {
             switch (evt)
             {
-                case ChannelEvent.ServerWaitClient:
+                case ChannelEvent.Started:
                     {
                         break;
                     }
-                case ChannelEvent.ServerConnected:
+                case ChannelEvent.Connect:
                     {
                         break;
                     }

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Evritra.CertificateValidation;
 using Evritra.Voice.Common;
+using Evritra.Voice.Common.ProcessLauncher;
 
 namespace MeetingAssistantService
 {
@@ -40,7 +41,7 @@ namespace MeetingAssistantService
         /// <param name="eventData">the buffer of data contain serveral event data</param>
         /// <param name="context">user context</param>
         /// <returns></returns>
-        private delegate int callbackEx(int control, int eventType, IntPtr eventData, IntPtr context);
+        internal delegate int callbackEx(int control, int eventType, IntPtr eventData, IntPtr context);
 
         private WinServiceController() { }
 

@@ -2,7 +2,7 @@
  * 003_SmartMeetingWatchDog/src/HidHelper.cs. Built by build.sh as libhclient.so. There is no HID
  * here: the devices are the lines of the text file named by the HCLIENT_DEVICES environment
  * variable, read again by every HcDll_Init and HcDll_ReadDevice:
- *   device <VID> <PID> <UsagePage> [<serial> [<product name>]]   e.g. device 17EF A03B 0xFF00 SN01 Key
+ *   device <VID> <PID> <UsagePage> [<serial> [<product name>]]   e.g. device 0x17EF 0xA03B 0xFF00 SN01 Key
  *   key <device index> <decimal report>                          a key report, in file order
  * Each key report is read once; lines appended while the program runs are read as they come.
  * HcDll_WriteDevice appends "write <device index> <byte>" to the same file. */

@@ -1,7 +1,6 @@
 using Evritra.Voice.Common;
 using Evritra.Voice.VoiceViewModel.Common;
 using Evritra.Voice.VoiceViewModel.TranscribeMain;
-using Evritra.Voice.VoiceViewModel.TranscribeMain.RecordingWindow;
 
 namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
 {

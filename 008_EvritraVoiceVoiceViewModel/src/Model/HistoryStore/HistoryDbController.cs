@@ -1,7 +1,4 @@
 using Evritra.Voice.Common;
-using Evritra.Voice.CommonDataModel;
-using Evritra.Voice.DataServiceController;
-using Evritra.Voice.DataModels;
 using System.Linq.Expressions;
 using System.Timers;
 using Evritra.Voice.VoiceViewModel.Common;

@@ -43,7 +43,7 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
         /// </summary>
         public static HistoryProperty FindFolder(List<HistoryProperty> list, HistoryProperty folder)
         {
-            if (list.Contains(folder) && folder.Type == HistoryProperty.FileType.folder)
+            if (list.Contains(folder) && folder.Type == MeetingType.Folder)
             {
                 return folder;
             }
@@ -70,7 +70,7 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
         {
             HistoryProperty findItem = list.Find(delegate (HistoryProperty item)
             {
-                return item.Type == HistoryProperty.FileType.folder && item.ItemID.Equals(itemID);
+                return item.Type == MeetingType.Folder && item.ItemID.Equals(itemID);
             });
             if (findItem == null)
             {
@@ -88,7 +88,7 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
         {
             foreach (HistoryProperty item in list)
             {
-                if (item.Type == HistoryProperty.FileType.folder)
+                if (item.Type == MeetingType.Folder)
                 {
                     HistoryProperty searchResult = item.SubItems.Find(delegate (HistoryProperty it)
                     {
@@ -118,7 +118,7 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
         {
             HistoryProperty findItem = list.Find(delegate (HistoryProperty item)
             {
-                return item.Type == HistoryProperty.FileType.folder && item.Name.Equals(name);
+                return item.Type == MeetingType.Folder && item.Name.Equals(name);
             });
             if (findItem == null)
             {
@@ -135,7 +135,7 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
         {
             foreach (HistoryProperty item in list)
             {
-                if (item.Type == HistoryProperty.FileType.folder)
+                if (item.Type == MeetingType.Folder)
                 {
                     HistoryProperty searchResult = item.SubItems.Find(delegate (HistoryProperty it)
                     {

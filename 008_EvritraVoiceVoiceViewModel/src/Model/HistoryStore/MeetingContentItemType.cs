@@ -1,4 +1,3 @@
-using Evritra.Voice.DataModels;
 using Evritra.Voice.VoiceViewModel.Common;
 using Evritra.Voice.VoiceViewModel.Model.HistoryStore;
 using Evritra.Voice.VoiceViewModel.ViewModel.common;
