@@ -6,7 +6,7 @@ namespace Evritra.Voice.Common
     /// Forwards Core Audio endpoint notifications to CoreAudioWrapper. Each data flow reports its
     /// new default under its own settings name.
     /// </summary>
-    class NotificationClientImplementation : IMMNotificationClient
+    public class NotificationClientImplementation : IMMNotificationClient
     {
 		public void OnDefaultDeviceChanged(EDataFlow dataFlow, ERole deviceRole, string defaultDeviceId)
 		{

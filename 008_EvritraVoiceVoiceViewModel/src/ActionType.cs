@@ -10,5 +10,12 @@ namespace Evritra.Voice.VoiceViewModel
         LoadTrans = 1,
         
         OfflineTrans = 2,
+
+        // Other names the views use for the members above.
+        Play = LoadAudio,
+        COMMON_RECORD = LoadAudio,
+        Rename = LoadTrans,
+        CORRECTION = LoadTrans,
+        Transcribe = OfflineTrans,
     }
 }

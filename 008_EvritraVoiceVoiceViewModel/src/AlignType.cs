@@ -37,5 +37,15 @@ namespace Evritra.Voice.VoiceViewModel
         /// View History Live Transcribe Window
         /// </summary>
         RecordView,
+
+        /// <summary>
+        /// Purchase prompt shown in place of the history view
+        /// </summary>
+        Purchase,
+
+        // Other names the playback view uses for the members above.
+        BasicView = RecordPlayBackView,
+        TranscribeView = TranscribingView,
+        Translate = TranscirbePlayBackView,
     }
 }

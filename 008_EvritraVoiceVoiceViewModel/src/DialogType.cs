@@ -7,7 +7,8 @@ namespace Evritra.Voice.VoiceViewModel
     {
         Start,
         End,
-        Pause
+        Pause,
+        Idle
     }
     /// <summary>
     /// Where a window opens relative to the floating ball.
@@ -82,6 +83,14 @@ namespace Evritra.Voice.VoiceViewModel
         /// <summary>
         /// Prompt to save edits in the editor.
         /// </summary>
-        EditorSave
+        EditorSave,
+
+        /// <summary>
+        /// Dialog with a single button
+        /// </summary>
+        ONLY_ONE_BUTTON,
+
+        // Other name the views use for the member above.
+        NormalDialog = Confirm
     }
 }

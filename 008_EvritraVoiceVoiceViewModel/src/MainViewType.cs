@@ -50,8 +50,19 @@ namespace Evritra.Voice.VoiceViewModel
         /// <summary>            
         /// RecordPlayBackView
         /// </summary>
-        RecordPlayBackView
+        RecordPlayBackView,
 
+        /// <summary>
+        /// Task: the main enter view, starting a recording at once
+        /// </summary>
+        Task,
+
+        // Other names the views use for the members above.
+        RecorderView = RecordingView,
+        TranslateView = TranslatingView,
+        HistoryListView = RecordsView,
+        PlaybackView = TranslatePlayBackView,
+        MeetingViewType = MainEnterView
     }
 
 

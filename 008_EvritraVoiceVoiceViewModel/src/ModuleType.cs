@@ -26,7 +26,11 @@ namespace Evritra.Voice.VoiceViewModel
 
         HasUnreadedFeedbackMsg,
 
-        Both
+        Both,
+
+        // The main window's names for the members above, used as bit flags (Both = both bits).
+        OutsideWindow = HasUpgrade,
+        FeedbackWindow = HasUnreadedFeedbackMsg
     }
     /// <summary>
     /// Settings that can be toggled individually.

@@ -9,6 +9,7 @@ namespace Evritra.Voice.VoiceViewModel
         NormalConfig,
         NormalTranlating,
         NormalHistoryEdit,
-        Subtitle
+        Subtitle,
+        ToTopWindowState
     }
 }

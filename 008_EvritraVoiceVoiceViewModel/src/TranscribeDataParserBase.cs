@@ -4,7 +4,6 @@ using Evritra.Voice.VoiceViewModel.Common;
 using Evritra.Voice.VoiceViewModel.Model.Translator;
 using Evritra.Voice.VoiceViewModel.ViewModel.common;
 using Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain;
-using QueryString.NETCore;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;

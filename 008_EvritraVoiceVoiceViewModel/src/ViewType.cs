@@ -267,7 +267,61 @@ namespace Evritra.Voice.VoiceViewModel
         /// <summary>
         /// Window of Purchase Window
         /// </summary> 
-        PurchaseDirectly
+        PurchaseDirectly,
+
+        // Views and dialogs that the windows (part 002) name and no member above stands for.
+        Message,
+        SmartKeyView,
+        MainView,
+        StopTranslateDialog,
+        AccountOccupiedDialog,
+        TranslatePlayBackView,
+        TranscribeBubble,
+        NormalOfflineErrorBubble,
+
+        // Other names the windows use for the members above.
+        HomeView = MeetingAssistantMain,
+        MEETING_RECORDS = Message,
+        DeviceView = Device,
+        SubtitleWindow = Subtitle,
+        ReadyView = SubtitleDirectly,
+        Transcribe = TranscribeMain,
+        TranslationMainWindow = TranscribeMain,
+        LiveSubtitleWindow = AiSubtitle,
+        TranscribeEditWindow = TranscribeEdit,
+        TranslateView = Translator,
+        RecorderView = Recording,
+        INFO_DIALOG = MessageDialog,
+        ConfirmRefreshCanvasTranslation = MessageDialog,
+        BalanceNotEnoughDialog = Purchase,
+        TranscribeTimeInsufficientPrompt = Purchase,
+        PurchaseDialog = PurchaseNoWait,
+        Recharge = PurchaseDirectly,
+        SaveAudioDialog = AudioFileStore,
+        FileRenameDialog = FileWindow,
+        CreateFolderDialog = CreateFolder,
+        INPUT_FOLDER_NAME_DIALOG = CreateFolder,
+        DeleteFolderDialog = DeleteFolderAndFiles,
+        DELETE_FOLDER_DIALOG = DeleteFolderAndFiles,
+        CouponDialog = CouponWindow,
+        ACTIVATION_INPUT_DIALOG = CouponWindow,
+        NoticeDialog = NoticeWindow,
+        ExportFileDialog = ExportFileWindow,
+        ExportButtonDialog = ExportFileWindow,
+        MoveToDialog = MoveToWindow,
+        EditTipsDialog = EditTipsWindow,
+        ExportMultiFilesDialog = ExportMultiFilesWindow,
+        EXPORT_DIALOG = ExportMultiFilesWindow,
+        DeviceUpgradeDialog = FWUpgrade,
+        DialogView2FWUpgrade = FWUpgrade,
+        OpenOOBEConfirmNotify = OpenOOBEConfirm,
+        CommonNotify = CommonNotification,
+        UsersPromptToast = SystemNotification,
+        AccountLogoffDialog = AccountLogoff,
+        LogoffView = AccountLogoff,
+        DeviceRenameDialog = RenameDevice,
+        AboutDialog = AboutWindow,
+        CloseMask = RemoveMask
     }
 
 
@@ -305,6 +359,11 @@ namespace Evritra.Voice.VoiceViewModel
         /// <summary>
         /// VSI available, plugin has upgrade package,mute mode
         /// </summary>
-        VSIAvailableMicrophoneMute_HasUpgradePack
+        VSIAvailableMicrophoneMute_HasUpgradePack,
+
+        /// <summary>
+        /// VSI not supported on this machine
+        /// </summary>
+        NoSupport
     }
 }

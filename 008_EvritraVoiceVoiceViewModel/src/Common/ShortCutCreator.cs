@@ -3,6 +3,7 @@ using Evritra.Voice.Localization.PresenterDisplay;
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
 
 namespace Evritra.Voice.VoiceViewModel.Common
 {

@@ -1,5 +1,4 @@
 using Evritra.Voice.Common;
-using Evritra.Voice.CommonDataModel;
 
 namespace Evritra.Voice.VoiceViewModel.Common
 {

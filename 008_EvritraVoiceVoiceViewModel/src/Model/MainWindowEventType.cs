@@ -20,6 +20,22 @@ namespace Evritra.Voice.VoiceViewModel.Model
         Win32AutoUpdateSettingChanged,
         Win32UpdateCheckManually,
         HasNewUpdatePackage,
-        ShowSavedFileDirectory
+        ShowSavedFileDirectory,
+        ReplayMainWindow,
+        RescanDevice,
+        OpenSelectedLanguageFolder,
+        AddDicSucceed,
+
+        // The main window's names for the members above.
+        InitTrayIcon = ShowNotifyIcon,
+        MinimizeToSystemTray = CloseClient,
+        ChangeTrayIcon = ChangeNotifyIcon,
+        ChangeTrayIconTextLeftBtn = ChangeNotifyIconTextLeftBtn,
+        ChangeTrayIconTextRightBtn = ChangeNotifyIconTextRightBtn,
+        ChangeNotifyIconMenuText = ChangeNotifyIconContentxMenu,
+        UpgradeAutoCheck = Win32AutoUpdateSettingChanged,
+        CheckForUpdateFromSetting = Win32UpdateCheckManually,
+        HasUnreadMessageChanged = HasNewUpdatePackage,
+        ExportFile = ShowSavedFileDirectory
     }
 }

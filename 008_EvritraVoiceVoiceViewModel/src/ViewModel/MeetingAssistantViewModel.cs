@@ -1,5 +1,4 @@
 using Evritra.Voice.Common;
-using Evritra.Voice.Device;
 using Evritra.Voice.Localization.PresenterDisplay;
 using Evritra.Voice.VoiceViewModel.Model;
 using System;
@@ -263,7 +262,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
             get
             {
                 // try get userID from EvritraID
-                string evritraId = Common.EvritraIDManager.Instance.GetUserID();
+                string evritraId = Evritra.Voice.Common.EvritraIDManager.Instance.GetUserID();
                 if (!string.IsNullOrEmpty(evritraId))
                 {
                     return evritraId;
@@ -274,7 +273,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
                     if (!string.IsNullOrWhiteSpace(_nickName) && !NickName.Equals(StringResources.PleaseLogin))
                     {
                         // nick name refresh always after ID.
-                        return Common.EvritraIDManager.Instance.GetUserID() ?? "";
+                        return Evritra.Voice.Common.EvritraIDManager.Instance.GetUserID() ?? "";
                     }
                     else
                     {
@@ -393,7 +392,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
                 if (code == 1)
                  {
                 // Login Action
-                UserHeadImage = Common.EvritraIDManager.Instance.GetUserHeadImage();
+                UserHeadImage = Evritra.Voice.Common.EvritraIDManager.Instance.GetUserHeadImage();
                      IsAnonymous = false;
                      IsEvritraIDLogin = true;
                 }
@@ -412,8 +411,8 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
                      Balance = " ";
                  }
 
-                 string nickName = Common.EvritraIDManager.Instance.GetNickName();
-                 UserName = Common.EvritraIDManager.Instance.GetUserName();
+                 string nickName = Evritra.Voice.Common.EvritraIDManager.Instance.GetNickName();
+                 UserName = Evritra.Voice.Common.EvritraIDManager.Instance.GetUserName();
                  _isEvritraIDNickNameEmpty = string.IsNullOrEmpty(nickName);
                  // UserName is assigned before this line, so when the account has no nickname the
                  // already masked user name is passed in here and masked again. The flag is set
@@ -454,7 +453,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
             // true keeps the account signed in.
             if(ExitAccountAsk())
             {
-             Common.EvritraIDManager.Instance.Logout();
+             Evritra.Voice.Common.EvritraIDManager.Instance.Logout();
             }
         }
 
@@ -478,7 +477,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
             }
             if (!IsEvritraIDLogin)
             {
-                Common.EvritraIDManager.Instance.Login();
+                Evritra.Voice.Common.EvritraIDManager.Instance.Login();
             }
         }
 

@@ -45,6 +45,11 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
         MeetingIsTranscribing,
 
         MeetingIsRecording,
+
+        // Other names the views use for the members above.
+        NewNameInvalid = NameExist,
+        NotFound = IDNotExist,
+        NotExist = NameEmpty,
     }
 
     /// <summary>
@@ -54,6 +59,10 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
     {
         None,
         Created,
-        Modified
+        Modified,
+
+        // Other names the views use for the members above.
+        CREATETIME = Created,
+        OPERATIONTIME = Modified
     }
 }

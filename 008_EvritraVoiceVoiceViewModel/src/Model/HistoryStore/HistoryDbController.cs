@@ -31,6 +31,14 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
         Translation,
 
         ALL,
+
+        // Other names the views use for the members above.
+        RECORD = Recording,
+        RecordAudio = Recording,
+        TRANSCRIPTION = Transcription,
+        Transcribe = Transcription,
+        FileTranscription = Transcription,
+        TRANSLATION = Translation,
     }
 
     /// <summary>

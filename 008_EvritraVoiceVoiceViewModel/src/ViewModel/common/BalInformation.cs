@@ -88,6 +88,13 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.common
             }
         }
 
+        /// <summary>
+        /// The balance in seconds that AllBalance shows.
+        /// </summary>
+        public int AllBalanceValue => (FreeBalValue + BalValue) / 2;
+
+        public string AllBalanceStr => AllBalance;
+
         private string GetAllBalance()
         {
             // Only the exact lowercase string "true" makes the server's message replace the
