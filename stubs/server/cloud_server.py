@@ -379,6 +379,13 @@ class Handler(http.server.BaseHTTPRequestHandler):
         self.answer(404)
 
     # --- the balance: only a test's own call gives one ---
+    def get_balance(self, rest, query):
+        if not self.cui_authed():
+            return self.answer(401)
+        with lock:
+            seconds = int(state['balance'])
+        self.answer(200, {'data': [{'balType': 'DEVICE_BAL', 'balValue': seconds, 'freeBalValue': 0, 'unit': 'second'}]})
+
     def post_balance(self, rest, query):
         with lock:
             state['balance'] = float(json.loads(self.body())['seconds'])
@@ -392,7 +399,7 @@ ROUTES = [('/fusionservice/auth/v1.0/', Handler.post_cui_auth), ('/fusionservice
           ('/consumer-storage-service/v1', Handler.post_uds_store),
           ('/consumer-storage-service/v1', Handler.delete_uds_store),
           ('/consumer-storage-service', Handler.get_uds_store), ('/dtsw/', Handler.get_feed),
-          ('/standin/balance', Handler.post_balance)]
+          ('/standin/balance', Handler.post_balance), ('/fusionservice/payment/v1.0/balance', Handler.get_balance)]
 
 
 def main():

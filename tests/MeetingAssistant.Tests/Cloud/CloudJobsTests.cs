@@ -12,6 +12,7 @@ using Evritra.Voice.MeetingAssistant.Upgrade;
 using Evritra.Voice.VoiceEngine;
 using Evritra.Voice.VoiceSpeechService;
 using Evritra.Voice.VoiceViewModel.Model.HistoryStore;
+using Evritra.Voice.VoiceViewModel.ViewModel.common;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -169,6 +170,21 @@ namespace MeetingAssistant.Tests.Cloud
             var error = _received.First(e => e.ErrorMsg != null);
             Assert.Equal(("NO_BALANCE", EngineTranslationStatus.Stopped), (error.ErrorMsg, error.Data));
             Assert.DoesNotContain(_received, e => e.SourceText != null);
+        }
+
+        [Fact]
+        public void BalanceIsNoneUntilTheServerGivesOne()
+        {
+            _server.GiveBalance(0);
+            SpeechSignIn();
+            BalanceManager.Instance.GetAvailableTimeAsync(true).Wait();
+            Assert.Equal(0, BalanceManager.Instance.CurrentAccount.BalValue);
+
+            _server.GiveBalance(600);
+            BalanceManager.Instance.GetAvailableTimeAsync(false).Wait();
+            Assert.Equal(0, BalanceManager.Instance.CurrentAccount.BalValue);
+            BalanceManager.Instance.GetAvailableTimeAsync(true).Wait();
+            Assert.Equal(600, BalanceManager.Instance.CurrentAccount.BalValue);
         }
 
         [Fact]
