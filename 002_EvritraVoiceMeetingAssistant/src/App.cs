@@ -4,7 +4,6 @@ using System.Resources;
 using System.Windows;
 using Evritra.Voice.Common;
 using Evritra.Voice.VoiceViewModel;
-using Evritra.Voice.VoiceServiceController;
 namespace Evritra.Voice.MeetingAssistant
 {
     class App : Application

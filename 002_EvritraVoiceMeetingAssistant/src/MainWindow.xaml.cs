@@ -8,12 +8,10 @@ using Evritra.Voice.MeetingAssistant.Views;
 using Evritra.Voice.MeetingAssistant.Views.Subtitle;
 using Evritra.Voice.Notification;
 using Evritra.Voice.VoiceEngine;
-using Evritra.Voice.VoiceEngine.Model;
 using Evritra.Voice.VoiceViewModel.Model;
 using Evritra.Voice.VoiceViewModel.Model.HistoryStore;
 using Evritra.Voice.VoiceViewModel.ViewModel;
 using Evritra.Voice.WindowManagement;
-using Evritra.Voice.WindowManagement.MappingModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -117,6 +115,8 @@ namespace Evritra.Voice.MeetingAssistant
             InvokeAppBySmartkey();
 
             Logger.Instance.Info(ClassName, $"{nameof(Instance_ECUITokenChanged)}, _appArgs: {_appArgs}, isAnonymous: {isAnonymous}", new string[] { });
+            // The smart-key start opens the window once, not on every later token change.
+            _appArgs = "";
         }
 
         private void InvokeAppBySmartkey()
@@ -818,6 +818,7 @@ namespace Evritra.Voice.MeetingAssistant
 
             MenuItem titleItem4 = new MenuItem();
             titleItem4.TabIndex = ++Index;
+            titleItem4.Name = "settingItem";
             titleItem4.Style = this.FindResource("ContextMenuTranscribeEditStyle_Setting") as Style;
             titleItem4.Header = Res.ContextMenuItem_Setting;
             titleItem4.Click += (d, e) =>
@@ -1259,6 +1260,11 @@ namespace Evritra.Voice.MeetingAssistant
 
         private void ShowSubtitleWindowDirectly(LVVM.ViewType viewType, bool isStart = false, bool isTranslation = true)
         {
+            ShowSubtitleWindow();
+            if (isStart)
+            {
+                LVVM.ViewModelManager.Instance.MainEnterViewModelInstance.SmartKeyStartTrans(isTranslation);
+            }
         }
     }
 }

@@ -1,5 +1,4 @@
 using Evritra.Voice.VoiceViewModel;
-using Evritra.Voice.VoiceViewModel.ViewModel.TranslateMain;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,5 +1,4 @@
 using Evritra.Voice.VoiceViewModel;
-using Evritra.Voice.VoiceViewModel.ViewModel.TranslateMain;
 using System;
 using System.Collections.Generic;
 using System.Windows;

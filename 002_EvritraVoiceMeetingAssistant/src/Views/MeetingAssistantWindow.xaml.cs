@@ -1252,15 +1252,19 @@ namespace Evritra.Voice.MeetingAssistant.Views
                     break;
                 case 13:
                     this.rbMenuMeeting = (global::Evritra.Voice.MeetingAssistant.Controls.ImgRadioButton)target;
+                    this.rbMenuMeeting.Checked += this.rbMenuMeeting_Checked;
                     break;
                 case 14:
                     this.rbMenuRecords = (global::Evritra.Voice.MeetingAssistant.Controls.ImgRadioButton)target;
+                    this.rbMenuRecords.Checked += this.rbMenuRecords_Checked;
                     break;
                 case 15:
                     this.rbMenuDevice = (global::Evritra.Voice.MeetingAssistant.Controls.ImgRadioButton)target;
+                    this.rbMenuDevice.Checked += this.rbMenuDevice_Checked;
                     break;
                 case 16:
                     this.rbMenuSetting = (global::Evritra.Voice.MeetingAssistant.Controls.ImgRadioButton)target;
+                    this.rbMenuSetting.Checked += this.rbMenuSetting_Checked;
                     break;
                 case 17:
                     this.MainContentViewGrid = (global::System.Windows.Controls.Grid)target;
@@ -1291,12 +1295,15 @@ namespace Evritra.Voice.MeetingAssistant.Views
                     break;
                 case 26:
                     this.IconMin = (global::Evritra.Voice.MeetingAssistant.Controls.ImgButton)target;
+                    this.IconMin.Click += this.IconMin_Click;
                     break;
                 case 27:
                     this.IconMax = (global::Evritra.Voice.MeetingAssistant.Controls.ImgButton)target;
+                    this.IconMax.Click += this.IconMax_Click;
                     break;
                 case 28:
                     this.IconClose = (global::Evritra.Voice.MeetingAssistant.Controls.ImgButton)target;
+                    this.IconClose.Click += this.IconClose_Click;
                     break;
                 case 29:
                     this.bdMask = (global::System.Windows.Controls.Border)target;

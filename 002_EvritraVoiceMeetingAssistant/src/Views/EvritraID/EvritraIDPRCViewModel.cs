@@ -1,14 +1,11 @@
 using System.Timers;
 using Microsoft.Web.WebView2.Wpf;
 using Evritra.Voice.DataModels;
-using Evritra.Voice.Logger;
 using Newtonsoft.Json.Linq;
 using Microsoft.Web.WebView2.Core;
-using Evritra.Voice.MeetingAssistant.WebView.Parameters;
 using Newtonsoft.Json;
 using System.Windows;
 using System.Windows.Controls;
-using Evritra.Voice.MeetingAssistant.Views.Common;
 
 namespace Evritra.Voice.MeetingAssistant.Views.EvritraID
 {

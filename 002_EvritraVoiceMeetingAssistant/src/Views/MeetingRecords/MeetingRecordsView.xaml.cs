@@ -356,7 +356,7 @@ namespace Evritra.Voice.MeetingAssistant.Views.MeetingRecords
             // type chip returns to the empty panel.
             if (IsSearchListShow)
             {
-                if (string.IsNullOrEmpty(textBox.Text) && SearchTypeBox.Visibility == Visibility.Collapsed)
+                if (string.IsNullOrEmpty(textBox.Text) && SearchTypeBox.Visibility != Visibility.Visible)
                 {
                     ShowSearchBoxWindow(true);
                     return;

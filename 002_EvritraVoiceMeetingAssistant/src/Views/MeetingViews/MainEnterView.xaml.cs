@@ -7,8 +7,6 @@ using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Evritra.Voice.MeetingAssistant.Controls;
-using Evritra.Voice.MeetingAssistant.Interfaces;
-using Evritra.Voice.VoiceViewModel.Model.Protocol;
 using Evritra.Voice.VoiceViewModel.ViewModel.Meeting;
 using Evritra.Voice.VoiceViewModel.ViewModel.Transcribe;
 using Evritra.Voice.VoiceViewModel;
@@ -90,8 +88,7 @@ namespace Evritra.Voice.MeetingAssistant.Views.MeetingViews
         }
 
         /// <summary>
-        /// A repeated count is skipped unless forced. The dots are only ever added to
-        /// ButtonContainer, never cleared, so a new count appends to any dots already there.
+        /// A repeated count is skipped unless forced. A new count replaces the dots already there.
         /// </summary>
         private void UpdateBannerHandler(int num, bool force = false)
         {
@@ -108,6 +105,7 @@ namespace Evritra.Voice.MeetingAssistant.Views.MeetingViews
             {
                 // The first dot starts selected (long, opaque, index 0); the rest start short and
                 // half transparent. For num = 3 the widths are 19, 7, 7.
+                ButtonContainer.Children.Clear();
                 ImgButton btn = new ImgButton();
                 btn.HorizontalAlignment = HorizontalAlignment.Left;
                 btn.Width = SelectBtnWidth;

@@ -1,13 +1,10 @@
 using Evritra.Voice.AIMeetingManagerEngine;
 using Evritra.Voice.Common;
-using Evritra.Voice.Interface;
 using Evritra.Voice.Localization;
 using Evritra.Voice.Localization.PresenterDisplay;
 using Evritra.Voice.MeetingAssistant.Controls;
-using Evritra.Voice.MeetingAssistant.Interfaces;
 using Evritra.Voice.VoiceViewModel;
 using Evritra.Voice.VoiceViewModel.Model.HistoryStore;
-using Evritra.Voice.VoiceViewModel.Model.Protocol;
 using Evritra.Voice.VoiceViewModel.ViewModel.Meeting;
 using System;
 using System.Windows;

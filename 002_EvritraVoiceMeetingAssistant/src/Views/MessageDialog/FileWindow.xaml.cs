@@ -80,8 +80,8 @@ namespace Evritra.Voice.MeetingAssistant.Views.MessageDialog
 
         /// <summary>
         /// Renames through HistoryManager, using the folder or meeting call to match the type. Any
-        /// failure code shows a prompt and disables Confirm until the text changes again. Success,
-        /// or any code not handled below, sets DialogResult true, which closes the dialog.
+        /// failure code shows a prompt and disables Confirm until the text changes again. Success
+        /// sets DialogResult true, which closes the dialog.
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
@@ -114,6 +114,11 @@ namespace Evritra.Voice.MeetingAssistant.Views.MessageDialog
                 else if (result == HistoryErrorCode.NotExist)
                 {
                     this.FileNamePrompt.updatePrompt(StringResources.FolderNameNull);
+                    this.ConfirmBtn.IsEnabled = false;
+                }
+                else if (result != HistoryErrorCode.Success)
+                {
+                    this.FileNamePrompt.updatePrompt(result == HistoryErrorCode.NameIllegal ? StringResources.FileNameInvalidLetter : StringResources.Default_ErrorMessage);
                     this.ConfirmBtn.IsEnabled = false;
                 }
                 else

@@ -4,18 +4,6 @@ using Evritra.Voice.VoiceViewModel;
 namespace Evritra.Voice.MeetingAssistant.Views.MessageDialog
 {
     /// <summary>
-    /// decide the placement of the custom popup.
-    /// </summary>
-    public enum Placement
-    {
-        /// <summary>
-        /// Center ignores CoordRect. Rect places the dialog by CoordRect.
-        /// </summary>
-        Center,
-        Rect
-    }
-
-    /// <summary>
     /// the info for showing message dialog
     /// </summary>
     public class MessageDialogInfo

@@ -10,12 +10,10 @@ namespace Evritra.Voice.MeetingAssistant.Views.MessageDialog
     {
         private const string ClassName = nameof(NoticeWindow);
 
-        /// <summary>
-        /// The content argument is not used, so the window never shows it.
-        /// </summary>
         public NoticeWindow(string content)
         {
             InitializeComponent();
+            ContentText.Text = content;
         }
 
         private void CloseBtn_Click(object sender, RoutedEventArgs e)
