@@ -276,10 +276,10 @@ namespace Evritra.Voice.VoiceViewModel
         StopTranslateDialog,
         AccountOccupiedDialog,
         TranslatePlayBackView,
-        TranscribeBubble,
-        NormalOfflineErrorBubble,
 
         // Other names the windows use for the members above.
+        TranscribeBubble = EditTipsDialog,
+        NormalOfflineErrorBubble = CustomDialog,
         HomeView = MeetingAssistantMain,
         MEETING_RECORDS = Message,
         DeviceView = Device,
