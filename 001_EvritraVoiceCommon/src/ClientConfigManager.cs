@@ -160,7 +160,7 @@ namespace Evritra.Voice.Common
         /// Both files sit under the current user's local application data, so the settings are per
         /// user.
         /// </summary>
-        private static readonly string filePath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Evritra\\ThinkPlus Meeting Assistant\\AMM.conf";
+        internal static readonly string filePath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Evritra\\ThinkPlus Meeting Assistant\\AMM.conf";
 
         private static string notificationFilePath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Evritra\\ThinkPlus Meeting Assistant\\ToastNotification.ini";
 

@@ -11,8 +11,13 @@ namespace Evritra.Voice.Common
     public static class RegistryManager
     {
         private const string ClassName = nameof(RegistryManager);
-        private const string ProductKey = @"SOFTWARE\Evritra\ThinkPlus Meeting Assistant";
-        private const string UpdateKey = ProductKey + @"\Update";
+        /// <summary>
+        /// The product's folder under the vendor's ("Evritra\…"), as the settings file's path in the
+        /// user's local application data names it.
+        /// </summary>
+        internal static readonly string ProductFolder = GetProductFolder();
+        internal static readonly string ProductKey = @"SOFTWARE\" + ProductFolder;
+        private static readonly string UpdateKey = ProductKey + @"\Update";
         private const string NamedPipeValue = "NamedPipeName";
         private const string UEPlanValue = "UEPlan";
 
@@ -67,6 +72,13 @@ namespace Evritra.Voice.Common
                 return defaultVal;
             }
             return value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
+        }
+
+        private static string GetProductFolder()
+        {
+            string path = ClientConfigureWin32.filePath;
+            int start = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).Length + 1;
+            return path.Substring(start, path.LastIndexOf('\\') - start);
         }
 
         private static string ReadValue(RegistryKey root, string path, string name, string defaultVal)

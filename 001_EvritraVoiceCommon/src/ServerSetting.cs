@@ -12,7 +12,7 @@ namespace Evritra.Voice.Common
         {
             try
             {
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\ThinkPlus Meeting Assistant", false))
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(RegistryManager.ProductKey, false))
                 {
                     return "PVT".Equals(key?.GetValue("Server") as string);
                 }

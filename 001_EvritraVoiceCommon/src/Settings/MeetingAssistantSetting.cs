@@ -17,7 +17,7 @@ namespace Evritra.Voice.Common.Settings
         private static MeetingAssistantSetting _instance;
 
         private static readonly string SettingFolder = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Evritra\ThinkPlus Meeting Assistant\");
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), RegistryManager.ProductFolder + @"\");
 
         /// <summary>
         /// Key names in the file, indexed by (int)SettingItem.
