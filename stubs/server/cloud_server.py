@@ -6,6 +6,8 @@
 # balance behind the speech service. Speech is recognised by Debian's pocketsphinx with its US English
 # model (python3-pocketsphinx, pocketsphinx-en-us); a translation, which no package here can do, repeats
 # the recognised text. The balance is zero until a test's own call (POST /standin/balance) gives one.
+# The CMS server (CMSDevice) lists the meeting-device types of the --devices file with the size and
+# SHA-256 of their firmware and SDK files, serves those files, and keeps the account's cloud-store switch.
 # Listens on 127.0.0.1 only: --port for plain HTTP (CuiBaseURL, UpdateServerURL), and --tls-port with
 # --cert/--key for the fixed https names the code names, which a run maps to 127.0.0.1.
 # Prints "ready" on stdout once listening.
@@ -17,7 +19,7 @@ WS_GUID = '258EAFA5-E914-47DA-95CA-C5AB0DC85B11'
 FRAME_MS = 100
 lock = threading.Lock()
 state = {'balance': 0.0, 'cui_tokens': set(), 'tasks': {}, 'sessions': {}, 'codes': {}, 'uds_tokens': set(),
-         'refresh': set(), 'root': None, 'files': {}, 'links': {}}
+         'refresh': set(), 'root': None, 'files': {}, 'links': {}, 'cloud_store': False}
 decoders = []
 # The prefix of the sign-in broker's query keys ("<prefix>.ctx", "<prefix>.wust"), read at start from
 # the string literals of the client library that UDSAuth is in (--client-assembly).
@@ -378,6 +380,46 @@ class Handler(http.server.BaseHTTPRequestHandler):
                 return self.answer(200, feed.read(), {'Content-Type': 'text/xml'})
         self.answer(404)
 
+    # --- CMS server (CMSDevice): --devices is a JSON list of device types, each with the text fields of
+    # its entry and the paths of its "firmware" and "sdk" files ---
+    def devices(self):
+        if not (self.server.devices and os.path.exists(self.server.devices)):
+            return []
+        with open(self.server.devices) as f:
+            return json.load(f)
+
+    def get_cms(self, rest, query):
+        if rest.startswith('files/'):
+            _, index, kind, _ = rest.split('/', 3)
+            with open(self.devices()[int(index)][kind], 'rb') as f:
+                return self.answer(200, f.read(), {'Content-Type': 'application/octet-stream'})
+        if not self.cui_authed():
+            return self.answer(401)
+        listed = []
+        for index, entry in enumerate(self.devices()):
+            device = {k: v for k, v in entry.items() if k not in ('firmware', 'sdk')}
+            for kind, url, digest, size in (('firmware', 'downLoadUrl', 'fileMD5', 'fileSize'),
+                                            ('sdk', 'dllDownLoadUrl', 'dllfileMD5', 'dllfileSize')):
+                if entry.get(kind):
+                    with open(entry[kind], 'rb') as f:
+                        data = f.read()
+                    device.update({url: 'http://%s/cms/files/%d/%s/%s' % (self.headers['Host'], index, kind,
+                                                                         os.path.basename(entry[kind])),
+                                   digest: hashlib.sha256(data).hexdigest(), size: len(data)})
+            listed.append(device)
+        with lock:
+            cloud_store = state['cloud_store']
+        self.answer(200, {'devicelist': listed, 'cloudStore': cloud_store})
+
+    def post_cms(self, rest, query):
+        if not self.cui_authed():
+            return self.answer(401)
+        if rest != 'cloudstore':
+            return self.answer(404)
+        with lock:
+            state['cloud_store'] = bool(json.loads(self.body())['cloudStore'])
+        self.answer(200, {'cloudStore': state['cloud_store']})
+
     # --- the balance: only a test's own call gives one ---
     def get_balance(self, rest, query):
         if not self.cui_authed():
@@ -399,7 +441,8 @@ ROUTES = [('/fusionservice/auth/v1.0/', Handler.post_cui_auth), ('/fusionservice
           ('/consumer-storage-service/v1', Handler.post_uds_store),
           ('/consumer-storage-service/v1', Handler.delete_uds_store),
           ('/consumer-storage-service', Handler.get_uds_store), ('/dtsw/', Handler.get_feed),
-          ('/standin/balance', Handler.post_balance), ('/fusionservice/payment/v1.0/balance', Handler.get_balance)]
+          ('/standin/balance', Handler.post_balance), ('/fusionservice/payment/v1.0/balance', Handler.get_balance),
+          ('/cms/', Handler.get_cms), ('/cms/', Handler.post_cms)]
 
 
 def main():
@@ -409,6 +452,7 @@ def main():
     parser.add_argument('--cert')
     parser.add_argument('--key')
     parser.add_argument('--feed')
+    parser.add_argument('--devices')
     parser.add_argument('--client-assembly')
     args = parser.parse_args()
     if args.client_assembly:
@@ -426,6 +470,7 @@ def main():
     for server in servers:
         server.daemon_threads = True
         server.feed = args.feed
+        server.devices = args.devices
         threading.Thread(target=server.serve_forever, daemon=True).start()
     print('ready', flush=True)
     threading.Event().wait()

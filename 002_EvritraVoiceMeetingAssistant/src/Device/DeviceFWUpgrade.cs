@@ -4,6 +4,7 @@ using System.Net;
 using System.Threading.Tasks;
 using System.Linq;
 using Evritra.Voice.Common;
+using Evritra.Voice.Common.Settings;
 using Evritra.Voice.MeetingAssistant.Views.DeviceView.Data;
 using Evritra.Voice.MeetingAssistant.Device;
 using Evritra.Voice.MeetingAssistant.Device.EvritraMeetingDevices;
@@ -320,8 +321,7 @@ namespace Evritra.Voice.MeetingAssistant.Device
         /// </summary>
         public async Task<DeviceUpgradeInfo> GetDeviceUpgradeInfoAsync(CMSDeviceList.Devicelist deviceList, bool isFirstTime, bool isBT)
         { 
-            // "-1.0.0" marks an unknown device version. System.Version rejects negative parts, so
-            // building a Version from this marker throws and the method returns null.
+            // "-1.0.0" marks an unknown device version; it is never compared as a Version.
             string fwVerOfDevice = "-1.0.0";
             try
             {
@@ -398,13 +398,12 @@ namespace Evritra.Voice.MeetingAssistant.Device
                         info.isDeviceReadoutVerValid = true;
                     }
                     info.fwVerOfDevice = fwVerOfDevice;
-                    var _fwVerOfDevice = new System.Version(fwVerOfDevice);
 
                     if (info.isDeviceReadoutVerValid)
                     {
                         // Upgrades only when the server version is strictly newer and neither side
                         // carries the "-1.0.0" marker.
-                        info.shouldFWUpgrade = (_fwVerOnServer > _fwVerOfDevice) && (fwVerOfDevice != "-1.0.0") && (fwVerOnServerStr != "-1.0.0");
+                        info.shouldFWUpgrade = (_fwVerOnServer > new System.Version(fwVerOfDevice)) && (fwVerOfDevice != "-1.0.0") && (fwVerOnServerStr != "-1.0.0");
                     }
                     else
                     {

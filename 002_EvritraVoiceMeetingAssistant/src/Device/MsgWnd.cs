@@ -20,7 +20,9 @@ namespace Evritra.Voice.MeetingAssistant.Device
         private const string DaemonWindowTitle = "MeetingAssistantDaemon";
 
         private const int WATCHDOG_MSG_SMART_KEY = 1;
+        private const int WATCHDOG_MSG_STATUS = 2;
         private const int WATCHDOG_MSG_FW_VERSION = 3;
+        private const int WATCHDOG_MSG_REFRESH_FW_VERSION = 9;
         private const int WATCHDOG_MSG_CLEAR_FW_VERSION = 10;
 
         /// <summary>
@@ -34,6 +36,14 @@ namespace Evritra.Voice.MeetingAssistant.Device
             StartRecord,
             StartTranscibe,
             StartTranslate
+        }
+
+        /// <summary>
+        /// Codes for the devices' STATUS message; the watchdog writes each to its LED-capable devices.
+        /// </summary>
+        public enum CmdToDevice
+        {
+            FWUpdate
         }
 
         [StructLayout(LayoutKind.Sequential)]
@@ -81,6 +91,22 @@ namespace Evritra.Voice.MeetingAssistant.Device
         public void GetDevFwVersion()
         {
             SendToDaemon(WATCHDOG_MSG_FW_VERSION, "");
+        }
+
+        /// <summary>
+        /// Sends a STATUS code to the watchdog, which hands it on to the devices.
+        /// </summary>
+        public void SendStatusData(CmdToDevice cmd)
+        {
+            SendToDaemon(WATCHDOG_MSG_STATUS, ((int)cmd).ToString());
+        }
+
+        /// <summary>
+        /// After a firmware flash: gives the watchdog the devices' version and has it listen to them again.
+        /// </summary>
+        public void RefreshFwVersion(string version)
+        {
+            SendToDaemon(WATCHDOG_MSG_REFRESH_FW_VERSION, version);
         }
 
         private void SendToDaemon(int msg, string data)

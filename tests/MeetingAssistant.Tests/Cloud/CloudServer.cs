@@ -27,13 +27,18 @@ namespace MeetingAssistant.Tests.Cloud
         /// </summary>
         public string Feed { get; } = Path.Combine(Path.GetTempPath(), "feed-" + Guid.NewGuid().ToString("N") + ".xml");
 
+        /// <summary>
+        /// The CMS server's device types (JSON) that the server lists; a test writes it.
+        /// </summary>
+        public string Devices { get; } = Path.Combine(Path.GetTempPath(), "devices-" + Guid.NewGuid().ToString("N") + ".json");
+
         public CloudServer()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            string arguments = $"{RepoFile("stubs/server/cloud_server.py")} --port {port} --feed {Feed}"
+            string arguments = $"{RepoFile("stubs/server/cloud_server.py")} --port {port} --feed {Feed} --devices {Devices}"
                 + $" --client-assembly \"{typeof(Evritra.Voice.Common.UDSAuth).Assembly.Location}\"";
             if (File.Exists(TlsFolder + "key.pem"))
             {
@@ -64,6 +69,7 @@ namespace MeetingAssistant.Tests.Cloud
             _process.WaitForExit(10000);
             _process.Dispose();
             File.Delete(Feed);
+            File.Delete(Devices);
         }
 
         /// <summary>
@@ -104,13 +110,14 @@ namespace MeetingAssistant.Tests.Cloud
 
         /// <summary>
         /// A two-channel 16 kHz recording with the 46-byte header the native recorder writes:
-        /// "go forward ten meters" on the left (microphone) from 0.5 s, "ten of clubs" on the right
-        /// (speaker) from 4 s, then a second of silence.
+        /// "go forward ten meters" on the left (microphone) from 2 s, which leaves a live session time to
+        /// connect before the speech starts, "ten of clubs" on the right (speaker) from 5.5 s, then a
+        /// second of silence.
         /// </summary>
         public static byte[] StereoRecording()
         {
-            short[] left = Samples("goforward.wav", 8000);
-            short[] right = Samples("tenofclubs.wav", 64000);
+            short[] left = Samples("goforward.wav", 32000);
+            short[] right = Samples("tenofclubs.wav", 88000);
             int frames = Math.Max(left.Length, right.Length) + 16000;
             var data = new byte[frames * 4];
             for (int i = 0; i < frames; i++)

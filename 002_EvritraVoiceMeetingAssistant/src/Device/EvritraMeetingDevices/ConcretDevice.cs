@@ -124,8 +124,8 @@ namespace Evritra.Voice.MeetingAssistant.Device.EvritraMeetingDevices
 
                 if (_pSDK != IntPtr.Zero)
                 {
-                    _pSDK = IntPtr.Zero;
                     freeLibrary = NativeMethods.FreeLibrary(_pSDK);
+                    _pSDK = IntPtr.Zero;
                     Logger.Instance.Info(ClassName, "ForceStopUpgrade", ", FreeLibrary() done");
                 }
             }
@@ -134,8 +134,8 @@ namespace Evritra.Voice.MeetingAssistant.Device.EvritraMeetingDevices
                 Logger.Instance.Error(ClassName, "ForceStopUpgrade", string.Format(", Failed for: {0}, result for FreeLibrary: {1}, message: {2}", 0, freeLibrary, ex.Message));
                 if (_pSDK != IntPtr.Zero)
                 {
-                    _pSDK = IntPtr.Zero;
                     freeLibrary = NativeMethods.FreeLibrary(_pSDK);
+                    _pSDK = IntPtr.Zero;
                     Logger.Instance.Error(ClassName, "ForceStopUpgrade", ", FreeLibrary() done in exception");
                 }
             }
@@ -144,8 +144,8 @@ namespace Evritra.Voice.MeetingAssistant.Device.EvritraMeetingDevices
         ERROR_HANDLE:
             if (_pSDK != IntPtr.Zero)
             {
-                _pSDK = IntPtr.Zero;
                 freeLibrary = NativeMethods.FreeLibrary(_pSDK);
+                _pSDK = IntPtr.Zero;
                 Logger.Instance.Info(ClassName, "ForceStopUpgrade", ", FreeLibrary() done in ERROR_HANDLE");
             }
             return;
@@ -395,8 +395,8 @@ namespace Evritra.Voice.MeetingAssistant.Device.EvritraMeetingDevices
                  */
                 if (_pSDK != IntPtr.Zero)
                 {
-                    _pSDK = IntPtr.Zero;
                     NativeMethods.FreeLibrary(_pSDK);
+                    _pSDK = IntPtr.Zero;
                     Logger.Instance.Info(ClassName, "_UpdateVersion", ", FreeLibrary() done");
                 }
 
@@ -417,8 +417,8 @@ namespace Evritra.Voice.MeetingAssistant.Device.EvritraMeetingDevices
                  */
                 if (_pSDK != IntPtr.Zero)
                 {
-                    _pSDK = IntPtr.Zero;
                     NativeMethods.FreeLibrary(_pSDK);
+                    _pSDK = IntPtr.Zero;
                     Logger.Instance.Info(ClassName, "_UpdateVersion", ", FreeLibrary() done in exception");
                 }
 

@@ -7,9 +7,6 @@ namespace Evritra.Voice.MeetingAssistant.Device.EvritraMeetingDevices
     /// Cdecl must match the native export; a mismatched convention corrupts the stack on return.
     /// </summary>
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    public delegate void SetCallbackSuccess(CallbackSuccess fn);
-    
-    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public delegate void UpdateVersion(IntPtr zipPath);
 
     /// <summary>

@@ -1,24 +1,142 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Controls;
+using Evritra.Voice.Common;
+using Evritra.Voice.Common.CMSCloudAPI;
+using Evritra.Voice.Localization.PresenterDisplay;
 using Evritra.Voice.MeetingAssistant.Controls;
+using Evritra.Voice.MeetingAssistant.Device;
+using Evritra.Voice.MeetingAssistant.Device.EvritraMeetingDevices;
+using Evritra.Voice.MeetingAssistant.Views.DeviceView.Data;
 
 namespace Evritra.Voice.MeetingAssistant.Views.DeviceView
 {
     /// <summary>
     /// The meeting devices, one DeviceBlock each in DeviceBlockPanel. It holds the device block
     /// being worked on and the rename window, and applies the name the rename window confirms.
+    /// Each time it is shown it checks the CMS server's device types and their firmware; a confirmed
+    /// upgrade flashes the device, and the flash's result refreshes the watchdog and the list.
     /// </summary>
     public partial class DevicesView : UserControl
     {
+        private const string ClassName = nameof(DevicesView);
+
         public static DeviceRenameWindow _deviceRenameWindow;
 
         public static BlockInfo OperatingBTDeviceBlockInfo = new BlockInfo();
+
+        private readonly Dictionary<string, DeviceUpgradeInfo> _upgradeInfos = new Dictionary<string, DeviceUpgradeInfo>();
+        private CMSDeviceList.Devicelist[] _deviceList;
+        private bool _isFirstTime = true;
+        private bool _isRefreshing;
+        private string _upgradingDeviceType;
 
         public DevicesView()
         {
             InitializeComponent();
             DeviceRenameWindow.ERenameButtonClicked -= OnRenameButtonClicked;
             DeviceRenameWindow.ERenameButtonClicked += OnRenameButtonClicked;
+            DeviceBlock.EFWUpgradeIconMouseLeftButtonUp -= OnFWUpgradeClicked;
+            DeviceBlock.EFWUpgradeIconMouseLeftButtonUp += OnFWUpgradeClicked;
+            ConcretDevice.ECallbackResult -= OnUpgradeResult;
+            ConcretDevice.ECallbackResult += OnUpgradeResult;
+            IsVisibleChanged += (s, e) =>
+            {
+                if ((bool)e.NewValue)
+                {
+                    RefreshDevicesAsync();
+                }
+            };
+        }
+
+        /// <summary>
+        /// One block for each device type of the CMS list whose device reports its firmware version
+        /// (the pocket device through the watchdog, the others through their downloaded SDK).
+        /// </summary>
+        private async void RefreshDevicesAsync()
+        {
+            if (_isRefreshing)
+            {
+                return;
+            }
+            _isRefreshing = true;
+            try
+            {
+                Tuple<CMSDeviceList, bool> cms = await CMSDevice.Instance.GetDeviceListAsync();
+                _deviceList = cms?.Item1?.devicelist;
+                if (_deviceList == null)
+                {
+                    return;
+                }
+                bool isFirstTime = _isFirstTime;
+                _isFirstTime = false;
+                DeviceBlockPanel.Children.Clear();
+                _upgradeInfos.Clear();
+                foreach (CMSDeviceList.Devicelist device in _deviceList)
+                {
+                    DeviceUpgradeInfo info = await Task.Run(() => DeviceFWUpgrade.Instance.GetDeviceUpgradeInfoAsync(device, isFirstTime, false));
+                    if (info == null || string.IsNullOrEmpty(info.fwVerOfDevice) || info.fwVerOfDevice == "-1.0.0")
+                    {
+                        continue;
+                    }
+                    _upgradeInfos[device.deviceType] = info;
+                    var block = new DeviceBlock(this, info.fwVerOfDevice);
+                    block.DeviceNameTB.Text = device.deviceType;
+                    block.DeviceTypeTB.Text = StringResources.DeviceView_Type + device.deviceType;
+                    block.UpgradeIcon.Visibility = info.shouldFWUpgrade ? Visibility.Visible : Visibility.Collapsed;
+                    DeviceBlockPanel.Children.Add(block);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Instance.Error(ClassName, "RefreshDevicesAsync", "Failed for {0}", ex.Message);
+            }
+            finally
+            {
+                _isRefreshing = false;
+            }
+        }
+
+        /// <summary>
+        /// The user confirmed the upgrade: checking the device type again makes its files the
+        /// connecting device's, then the device is flashed. The result arrives in OnUpgradeResult.
+        /// </summary>
+        private async void OnFWUpgradeClicked(string deviceType)
+        {
+            CMSDeviceList.Devicelist device = _deviceList?.FirstOrDefault(d => d.deviceType == deviceType);
+            if (device == null)
+            {
+                return;
+            }
+            DeviceUpgradeInfo info = await Task.Run(() => DeviceFWUpgrade.Instance.GetDeviceUpgradeInfoAsync(device, false, false));
+            if (info == null || !info.shouldFWUpgrade)
+            {
+                return;
+            }
+            _upgradeInfos[deviceType] = info;
+            _upgradingDeviceType = deviceType;
+            await Task.Run(() => DeviceManager.Instance.UpdateVersion(deviceType));
+        }
+
+        /// <summary>
+        /// Raised on the SDK's thread. The watchdog gets the version the device now has and listens
+        /// to the devices again; the list is read anew.
+        /// </summary>
+        private void OnUpgradeResult(bool isSuccess, int code, string text)
+        {
+            Logger.Instance.Info(ClassName, "OnUpgradeResult", "isSuccess={0}, code={1}, text={2}", isSuccess, code, text);
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (_upgradingDeviceType != null && _upgradeInfos.TryGetValue(_upgradingDeviceType, out DeviceUpgradeInfo info))
+                {
+                    MsgWnd.Instance.RefreshFwVersion(isSuccess ? info.fwVerOnServer : info.fwVerOfDevice);
+                }
+                _upgradingDeviceType = null;
+                RefreshDevicesAsync();
+            }));
         }
 
         /// <summary>
