@@ -17,7 +17,7 @@ using Timer = System.Timers.Timer;
 
 namespace Evritra.Voice.VoiceViewModel
 {
-    public class TranscribeDataParserBase : VoiceViewModelBase
+    public class TranscribeDataParserBase : SoundDeviceViewModelBase
     {
         #region Private Variable
 

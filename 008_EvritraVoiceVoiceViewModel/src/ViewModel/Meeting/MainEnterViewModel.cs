@@ -11,12 +11,10 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Meeting
     /// The meeting home page: starts a recording, a transcription or a translation (also from the
     /// smart key) and switches the main page to it.
     /// </summary>
-    public class MainEnterViewModel : VoiceViewModelBase
+    public class MainEnterViewModel : SoundDeviceViewModelBase
     {
         private const string ClassName = nameof(MainEnterViewModel);
 
-        private ObservableCollection<SoundDevice> _soundDeviceList = new ObservableCollection<SoundDevice>();
-        private SoundDevice _selectSoundDevice;
         private bool _hasFreeImg;
 
         /// <summary>
@@ -62,40 +60,6 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Meeting
             {
                 _hasFreeImg = value;
                 OnPropertyChanged("HasFreeImg");
-            }
-        }
-
-        public ObservableCollection<SoundDevice> SoundDeviceList
-        {
-            get { return _soundDeviceList; }
-            set
-            {
-                _soundDeviceList = value;
-                OnPropertyChanged("SoundDeviceList");
-            }
-        }
-
-        public SoundDevice SelectSoundDevice
-        {
-            get { return _selectSoundDevice; }
-            set
-            {
-                _selectSoundDevice = value;
-                OnPropertyChanged("SelectSoundDevice");
-            }
-        }
-
-        public void UpdateSoundDeviceList(ObservableCollection<SoundDevice> devList, SoundDevice dev)
-        {
-            SoundDeviceList = devList;
-            SelectSoundDevice = dev;
-        }
-
-        public void UpdateSelectDeviceIndex(int index)
-        {
-            if (index >= 0 && index < SoundDeviceList.Count)
-            {
-                SelectSoundDevice = SoundDeviceList[index];
             }
         }
 

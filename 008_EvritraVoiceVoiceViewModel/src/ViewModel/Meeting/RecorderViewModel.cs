@@ -17,7 +17,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Meeting
     /// Recording a meeting: the engine's recorder writes the audio of a new record, which the
     /// records store keeps when the recording stops.
     /// </summary>
-    public class RecorderViewModel : VoiceViewModelBase
+    public class RecorderViewModel : SoundDeviceViewModelBase
     {
         private const string ClassName = nameof(RecorderViewModel);
 
@@ -25,8 +25,6 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Meeting
         private bool _isRecording;
         private string _recordName;
         private string _recordedTime;
-        private ObservableCollection<SoundDevice> _soundDeviceList = new ObservableCollection<SoundDevice>();
-        private SoundDevice _selectSoundDevice;
         private bool _displayFolderNameErrControl;
         private double _horizontalAdjust;
         private IList<string> _recordsLocationList = new List<string>();
@@ -83,26 +81,6 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Meeting
             {
                 _recordedTime = value;
                 OnPropertyChanged("RecordedTime");
-            }
-        }
-
-        public ObservableCollection<SoundDevice> SoundDeviceList
-        {
-            get { return _soundDeviceList; }
-            set
-            {
-                _soundDeviceList = value;
-                OnPropertyChanged("SoundDeviceList");
-            }
-        }
-
-        public SoundDevice SelectSoundDevice
-        {
-            get { return _selectSoundDevice; }
-            set
-            {
-                _selectSoundDevice = value;
-                OnPropertyChanged("SelectSoundDevice");
             }
         }
 
@@ -184,20 +162,6 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Meeting
         public void ResetCreateFolder()
         {
             RecordsLocationList = RecordsViewModel.GetRecordsLocationList();
-        }
-
-        public void UpdateSoundDeviceList(ObservableCollection<SoundDevice> devList, SoundDevice dev)
-        {
-            SoundDeviceList = devList;
-            SelectSoundDevice = dev;
-        }
-
-        public void UpdateSelectDeviceIndex(int index)
-        {
-            if (index >= 0 && index < SoundDeviceList.Count)
-            {
-                SelectSoundDevice = SoundDeviceList[index];
-            }
         }
 
         private void StopRecording(object parameter)

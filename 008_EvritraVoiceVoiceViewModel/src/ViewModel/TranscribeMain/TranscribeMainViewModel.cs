@@ -28,8 +28,6 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
         private bool _subtitleWindowOpen;
         private string _meetingName;
         private int _soundIntensity;
-        private ObservableCollection<SoundDevice> _soundDeviceList = new ObservableCollection<SoundDevice>();
-        private SoundDevice _selectSoundDevice;
 
         /// <summary>
         /// Raised to open a stored meeting in the play-back view, with the language to show.
@@ -101,40 +99,6 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
             {
                 _soundIntensity = value;
                 OnPropertyChanged("SoundIntensity");
-            }
-        }
-
-        public ObservableCollection<SoundDevice> SoundDeviceList
-        {
-            get { return _soundDeviceList; }
-            set
-            {
-                _soundDeviceList = value;
-                OnPropertyChanged("SoundDeviceList");
-            }
-        }
-
-        public SoundDevice SelectSoundDevice
-        {
-            get { return _selectSoundDevice; }
-            set
-            {
-                _selectSoundDevice = value;
-                OnPropertyChanged("SelectSoundDevice");
-            }
-        }
-
-        public void UpdateSoundDeviceList(ObservableCollection<SoundDevice> devList, SoundDevice dev)
-        {
-            SoundDeviceList = devList;
-            SelectSoundDevice = dev;
-        }
-
-        public void UpdateSelectDeviceIndex(int index)
-        {
-            if (index >= 0 && index < SoundDeviceList.Count)
-            {
-                SelectSoundDevice = SoundDeviceList[index];
             }
         }
 
