@@ -16,40 +16,8 @@ namespace MeetingAssistant.Tests.HistoryStore
     /// HistoryManager.Init loads the (anonymous) user's store, then the jobs run on it.
     /// Each test gets its own records folder.
     /// </summary>
-    public class HistoryManagerTests : IDisposable
+    public class HistoryManagerTests : RecordsStoreTestBase
     {
-        private readonly HistoryManager mManager = HistoryManager.Instance;
-        private readonly string mOldRecordDir;
-        private readonly string mRecordDir;
-
-        public HistoryManagerTests()
-        {
-            mOldRecordDir = MeetingAssistantSetting.Instance.ReadSetting(MeetingAssistantSetting.SettingItem.RecordDir);
-            mRecordDir = Path.Combine(Path.GetTempPath(), "records-" + Guid.NewGuid().ToString("N"));
-            MeetingAssistantSetting.Instance.WriteSetting(MeetingAssistantSetting.SettingItem.RecordDir, mRecordDir);
-            HistoryListUtility.OnGoingItem = null;
-            Load();
-        }
-
-        public void Dispose()
-        {
-            MeetingAssistantSetting.Instance.WriteSetting(MeetingAssistantSetting.SettingItem.RecordDir, mOldRecordDir);
-            Directory.Delete(mRecordDir, true);
-        }
-
-        private void Load()
-        {
-            using (var loaded = new ManualResetEventSlim())
-            {
-                HistoryManager.HistoryReloadHander handler = () => loaded.Set();
-                mManager.EHistoryLoadedHander += handler;
-                mManager.Init();
-                bool done = loaded.Wait(TimeSpan.FromSeconds(30));
-                mManager.EHistoryLoadedHander -= handler;
-                Assert.True(done);
-            }
-        }
-
         private string UserFolder => Directory.GetDirectories(mRecordDir).Single() + "/";
 
         private static List<TranscriptionProperty> Sentences() => new List<TranscriptionProperty>

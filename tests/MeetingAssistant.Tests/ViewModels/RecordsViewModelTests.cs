@@ -6,6 +6,7 @@ using System.Threading;
 using Evritra.Voice.Common.Settings;
 using Evritra.Voice.VoiceViewModel.Model.HistoryStore;
 using Evritra.Voice.VoiceViewModel.ViewModel.MeetingRecords;
+using MeetingAssistant.Tests.HistoryStore;
 using Xunit;
 
 namespace MeetingAssistant.Tests.ViewModels
@@ -17,34 +18,9 @@ namespace MeetingAssistant.Tests.ViewModels
     /// that they never run at the same time.
     /// </summary>
     [Collection("Test collection for MeetingAssistant.Tests.HistoryStore.HistoryManagerTests")]
-    public class RecordsViewModelTests : IDisposable
+    public class RecordsViewModelTests : RecordsStoreTestBase
     {
-        private readonly HistoryManager mManager = HistoryManager.Instance;
         private readonly RecordsViewModel mRecords = new RecordsViewModel();
-        private readonly string mOldRecordDir;
-        private readonly string mRecordDir;
-
-        public RecordsViewModelTests()
-        {
-            mOldRecordDir = MeetingAssistantSetting.Instance.ReadSetting(MeetingAssistantSetting.SettingItem.RecordDir);
-            mRecordDir = Path.Combine(Path.GetTempPath(), "records-" + Guid.NewGuid().ToString("N"));
-            MeetingAssistantSetting.Instance.WriteSetting(MeetingAssistantSetting.SettingItem.RecordDir, mRecordDir);
-            HistoryListUtility.OnGoingItem = null;
-            using (var loaded = new ManualResetEventSlim())
-            {
-                HistoryManager.HistoryReloadHander handler = () => loaded.Set();
-                mManager.EHistoryLoadedHander += handler;
-                mManager.Init();
-                Assert.True(loaded.Wait(TimeSpan.FromSeconds(30)));
-                mManager.EHistoryLoadedHander -= handler;
-            }
-        }
-
-        public void Dispose()
-        {
-            MeetingAssistantSetting.Instance.WriteSetting(MeetingAssistantSetting.SettingItem.RecordDir, mOldRecordDir);
-            Directory.Delete(mRecordDir, true);
-        }
 
         private HistoryProperty Transcription(string name, string folder = null)
         {

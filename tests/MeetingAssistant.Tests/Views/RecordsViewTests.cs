@@ -7,6 +7,7 @@ using Evritra.Voice.Common;
 using Evritra.Voice.Common.Settings;
 using Evritra.Voice.VoiceViewModel.Model.HistoryStore;
 using Evritra.Voice.VoiceViewModel.ViewModel.MeetingRecords;
+using MeetingAssistant.Tests.HistoryStore;
 using Xunit;
 
 namespace MeetingAssistant.Tests.Views
@@ -18,37 +19,11 @@ namespace MeetingAssistant.Tests.Views
     /// The records store is one per process, so these share the store tests' collection.
     /// </summary>
     [Collection("Test collection for MeetingAssistant.Tests.HistoryStore.HistoryManagerTests")]
-    public class RecordsViewTests : IDisposable
+    public class RecordsViewTests : RecordsStoreTestBase
     {
         // MeetingRecordsView.FilterSelected and SortSelected, in combo-box order.
         private static readonly MeetingType[] FilterSelected = { MeetingType.ALL, MeetingType.RECORD, MeetingType.TRANSCRIPTION, MeetingType.TRANSLATION };
         private static readonly SortBy[] SortSelected = { SortBy.OPERATIONTIME, SortBy.CREATETIME };
-
-        private readonly HistoryManager mManager = HistoryManager.Instance;
-        private readonly string mOldRecordDir;
-        private readonly string mRecordDir;
-
-        public RecordsViewTests()
-        {
-            mOldRecordDir = MeetingAssistantSetting.Instance.ReadSetting(MeetingAssistantSetting.SettingItem.RecordDir);
-            mRecordDir = Path.Combine(Path.GetTempPath(), "records-" + Guid.NewGuid().ToString("N"));
-            MeetingAssistantSetting.Instance.WriteSetting(MeetingAssistantSetting.SettingItem.RecordDir, mRecordDir);
-            HistoryListUtility.OnGoingItem = null;
-            using (var loaded = new ManualResetEventSlim())
-            {
-                HistoryManager.HistoryReloadHander handler = () => loaded.Set();
-                mManager.EHistoryLoadedHander += handler;
-                mManager.Init();
-                Assert.True(loaded.Wait(TimeSpan.FromSeconds(30)));
-                mManager.EHistoryLoadedHander -= handler;
-            }
-        }
-
-        public void Dispose()
-        {
-            MeetingAssistantSetting.Instance.WriteSetting(MeetingAssistantSetting.SettingItem.RecordDir, mOldRecordDir);
-            Directory.Delete(mRecordDir, true);
-        }
 
         private HistoryProperty Transcription()
         {
