@@ -5,8 +5,8 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
 using System.Threading.Tasks;
+using MeetingAssistant.Tests.VoiceEngine;
 
 namespace MeetingAssistant.Tests.Cloud
 {
@@ -119,29 +119,9 @@ namespace MeetingAssistant.Tests.Cloud
             short[] left = Samples("goforward.wav", 32000);
             short[] right = Samples("tenofclubs.wav", 88000);
             int frames = Math.Max(left.Length, right.Length) + 16000;
-            var data = new byte[frames * 4];
-            for (int i = 0; i < frames; i++)
-            {
-                BitConverter.GetBytes(i < left.Length ? left[i] : (short)0).CopyTo(data, i * 4);
-                BitConverter.GetBytes(i < right.Length ? right[i] : (short)0).CopyTo(data, i * 4 + 2);
-            }
-            var wav = new MemoryStream();
-            var writer = new BinaryWriter(wav);
-            writer.Write(Encoding.ASCII.GetBytes("RIFF"));
-            writer.Write(38 + data.Length);
-            writer.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-            writer.Write(18);
-            writer.Write((short)1);
-            writer.Write((short)2);
-            writer.Write(16000);
-            writer.Write(64000);
-            writer.Write((short)4);
-            writer.Write((short)16);
-            writer.Write((short)0);
-            writer.Write(Encoding.ASCII.GetBytes("data"));
-            writer.Write(data.Length);
-            writer.Write(data);
-            return wav.ToArray();
+            Array.Resize(ref left, frames);
+            Array.Resize(ref right, frames);
+            return VoiceWavReaderTests.StereoWav(left, right);
         }
 
         /// <summary>

@@ -24,7 +24,11 @@ namespace MeetingAssistant.Tests.VoiceEngine
             Directory.Delete(_folder, true);
         }
 
-        private static byte[] StereoWav(short[] left, short[] right)
+        /// <summary>
+        /// A two-channel 16 kHz 16-bit WAV with the 46-byte header the native recorder writes;
+        /// left and right hold the same number of samples.
+        /// </summary>
+        internal static byte[] StereoWav(short[] left, short[] right)
         {
             var stream = new MemoryStream();
             var writer = new BinaryWriter(stream);
