@@ -46,7 +46,7 @@ namespace Evritra.Voice.Common
         /// watchdog and the updater send it.
         /// </summary>
         [StructLayout(LayoutKind.Sequential)]
-        private struct COPYDATASTRUCT
+        public struct COPYDATASTRUCT
         {
             public IntPtr dwData;
             public int cbData;
@@ -67,7 +67,7 @@ namespace Evritra.Voice.Common
         public static extern IntPtr RegisterSuspendResumeNotification(IntPtr hRecipient, int Flags);
 
         [DllImport("user32.dll", EntryPoint = "SendMessage")]
-        private static extern IntPtr SendCopyData(IntPtr hWnd, int msg, IntPtr wParam, ref COPYDATASTRUCT lParam);
+        public static extern IntPtr SendCopyData(IntPtr hWnd, int msg, IntPtr wParam, ref COPYDATASTRUCT lParam);
 
         [DllImport("wininet.dll", EntryPoint = "InternetGetConnectedState")]
         private static extern bool WinInetGetConnectedState(out int lpdwFlags, int dwReserved);

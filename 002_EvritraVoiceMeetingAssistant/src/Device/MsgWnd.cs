@@ -46,18 +46,6 @@ namespace Evritra.Voice.MeetingAssistant.Device
             FWUpdate
         }
 
-        [StructLayout(LayoutKind.Sequential)]
-        private struct COPYDATASTRUCT
-        {
-            public IntPtr dwData;
-            public int cbData;
-            [MarshalAs(UnmanagedType.LPStr)]
-            public string lpData;
-        }
-
-        [DllImport("user32.dll", EntryPoint = "SendMessage")]
-        private static extern IntPtr SendCopyData(IntPtr hWnd, int msg, IntPtr wParam, ref COPYDATASTRUCT lParam);
-
         private static readonly Lazy<MsgWnd> _instance = new Lazy<MsgWnd>(() => new MsgWnd());
 
         public static MsgWnd Instance => _instance.Value;
@@ -114,13 +102,13 @@ namespace Evritra.Voice.MeetingAssistant.Device
             try
             {
                 IntPtr hWnd = NativeHelper.FindWindow(null, DaemonWindowTitle);
-                var cds = new COPYDATASTRUCT
+                var cds = new NativeHelper.COPYDATASTRUCT
                 {
                     dwData = (IntPtr)msg,
                     lpData = data,
                     cbData = Encoding.Default.GetBytes(data).Length + 1
                 };
-                SendCopyData(hWnd, NativeHelper.WM_COPYDATA, IntPtr.Zero, ref cds);
+                NativeHelper.SendCopyData(hWnd, NativeHelper.WM_COPYDATA, IntPtr.Zero, ref cds);
             }
             catch (Exception ex)
             {
@@ -134,7 +122,7 @@ namespace Evritra.Voice.MeetingAssistant.Device
             {
                 try
                 {
-                    var cds = (COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(COPYDATASTRUCT));
+                    var cds = (NativeHelper.COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(NativeHelper.COPYDATASTRUCT));
                     OnDaemonMessage((int)cds.dwData, cds.lpData);
                 }
                 catch (Exception ex)
