@@ -55,17 +55,24 @@ namespace Evritra.CertificateValidation
         /// </summary>
         internal static bool IsOwnPublisher(X509Certificate cert)
         {
-            X509Certificate own;
+            X509Certificate own = OwnPublisher.Value;
+            return cert != null && own != null && cert.Subject == own.Subject && cert.Issuer == own.Issuer;
+        }
+
+        /// <summary>
+        /// The signer of this library, read once: every file of a start is compared with it.
+        /// </summary>
+        private static readonly Lazy<X509Certificate> OwnPublisher = new Lazy<X509Certificate>(() =>
+        {
             try
             {
-                own = X509Certificate.CreateFromSignedFile(typeof(FileValidator).Assembly.Location);
+                return X509Certificate.CreateFromSignedFile(typeof(FileValidator).Assembly.Location);
             }
             catch (Exception)
             {
-                return false;
+                return null;
             }
-            return cert != null && cert.Subject == own.Subject && cert.Issuer == own.Issuer;
-        }
+        });
 
         private static uint VerifyFile(string path)
         {
