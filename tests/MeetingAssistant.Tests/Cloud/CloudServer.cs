@@ -110,14 +110,15 @@ namespace MeetingAssistant.Tests.Cloud
 
         /// <summary>
         /// A two-channel 16 kHz recording with the 46-byte header the native recorder writes:
-        /// "go forward ten meters" on the left (microphone) from 2 s, which leaves a live session time to
-        /// connect before the speech starts, "ten of clubs" on the right (speaker) from 5.5 s, then a
-        /// second of silence.
+        /// "go forward ten meters" on the left (microphone) from 5 s, "ten of clubs" on the right
+        /// (speaker) from 8.5 s, then a second of silence. Until the server confirms a live session
+        /// the engine keeps only the first 2 s of captured audio and drops what follows, so the speech
+        /// starts late enough for the session to be running.
         /// </summary>
         public static byte[] StereoRecording()
         {
-            short[] left = Samples("goforward.wav", 32000);
-            short[] right = Samples("tenofclubs.wav", 88000);
+            short[] left = Samples("goforward.wav", 80000);
+            short[] right = Samples("tenofclubs.wav", 136000);
             int frames = Math.Max(left.Length, right.Length) + 16000;
             Array.Resize(ref left, frames);
             Array.Resize(ref right, frames);
