@@ -728,6 +728,7 @@ namespace Evritra.Voice.MeetingAssistant.Views
             }
             break;
           case ViewType.CommonNotify:
+          case ViewType.CustomToast:
             try
             {
               NotificationAgent.Instance.ShowCommonNotify(args);

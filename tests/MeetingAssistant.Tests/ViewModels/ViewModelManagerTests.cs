@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Evritra.Voice.Localization.PresenterDisplay;
 using Evritra.Voice.VoiceViewModel;
@@ -77,6 +79,28 @@ namespace MeetingAssistant.Tests.ViewModels
 
             Assert.Equal(false, Assert.Single(Parse("newversionnotdetected").events).Args);
             Assert.False(mManager.SettingViewModelInstance.HasNewUpdatePackage);
+        }
+
+        [Fact]
+        public void TrayButtonStartItemsReachTheTrayTooltip()
+        {
+            var events = new List<MainWindowEventArgs>();
+            EventHandler<MainWindowEventArgs> onMainWindow = (s, e) => events.Add(e);
+            var settings = new SettingViewModel();
+            mManager.MainWindowEvent += onMainWindow;
+            try
+            {
+                settings.CurrentStartItem = Tuple.Create("AiSubtitle", "QuickStart");
+                // No start item stored is the menu.
+                settings.CurrentStartItem_RightBtn = Tuple.Create((string)null, "QuickStart_RightBtn");
+            }
+            finally
+            {
+                mManager.MainWindowEvent -= onMainWindow;
+            }
+
+            Assert.Equal(new[] { (MainWindowEventType.ChangeNotifyIconTextLeftBtn, (object)"AiSubtitle"), (MainWindowEventType.ChangeNotifyIconTextRightBtn, (object)"Menu") },
+                events.Select(e => (e.Type, e.Args)));
         }
 
         [Fact]

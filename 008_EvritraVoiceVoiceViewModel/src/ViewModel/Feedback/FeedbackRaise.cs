@@ -1,10 +1,11 @@
 using Evritra.Voice.Common;
-using Evritra.Voice.VoiceViewModel.Model;
 
 namespace Evritra.Voice.VoiceViewModel.ViewModel.Feedback
 {
     /// <summary>
-    /// Opens the feedback (comment) view through the view model manager.
+    /// The feedback (comment) prompt that the tray asks for on each click. The program holds no
+    /// feedback screen, so it only logs the request: the tray's own button choice decides what a
+    /// click opens.
     /// </summary>
     public class FeedbackRaise
     {
@@ -15,8 +16,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Feedback
 
         public void ShowCommentWindow()
         {
-            Logger.Instance.Info(ClassName, "ShowCommentWindow", "Begin");
-            ViewModelManager.Instance.ChangeViewEvent?.Invoke(new ChangeViewEventArgs { ToView = VoiceViewModel.ViewType.Feedback });
+            Logger.Instance.Info(ClassName, "ShowCommentWindow", "No feedback screen to show");
         }
     }
 }

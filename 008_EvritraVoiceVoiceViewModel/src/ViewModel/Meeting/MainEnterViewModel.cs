@@ -35,10 +35,16 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Meeting
         public MainEnterViewModel()
         {
             StartRecordingCommand = new DelegateCommand(obj => StartRecording());
+            StartTransCommand = new DelegateCommand(obj => SmartKeyStartTrans(Convert.ToBoolean(obj)));
             SwitchBannerCommand = new DelegateCommand(obj => UpdateButtonOpacity?.Invoke(Convert.ToInt32(obj)));
         }
 
         public ICommand StartRecordingCommand { get; }
+
+        /// <summary>
+        /// Starts a live transcription, or a translation when its parameter is true.
+        /// </summary>
+        public ICommand StartTransCommand { get; }
 
         public ICommand SwitchBannerCommand { get; }
 

@@ -22,7 +22,8 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Setting
         private bool _isCurrentMeetingDevice;
 
         /// <summary>
-        /// What the tray icon's left button starts (Item1 as stored, e.g. "Menu" or "AiSubtitle").
+        /// What the tray icon's left button starts (Item1 as stored, e.g. "Menu" or "AiSubtitle");
+        /// a change rebuilds the tray tooltip.
         /// </summary>
         public Tuple<string, string> CurrentStartItem
         {
@@ -31,6 +32,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Setting
             {
                 _currentStartItem = value;
                 OnPropertyChanged("CurrentStartItem");
+                ViewModelManager.Instance.HandleLeftBtnStartItemChangedEvent(value?.Item1);
             }
         }
 
@@ -44,6 +46,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Setting
             {
                 _currentStartItem_RightBtn = value;
                 OnPropertyChanged("CurrentStartItem_RightBtn");
+                ViewModelManager.Instance.HandleRightBtnStartItemChangedEvent(value?.Item1);
             }
         }
 
