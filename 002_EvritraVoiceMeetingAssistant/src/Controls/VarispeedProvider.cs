@@ -6,7 +6,8 @@ namespace Evritra.Voice.MeetingAssistant.Controls
 {
     /// <summary>
     /// Plays a sample source at PlaybackRate through SoundTouch's native library (SoundTouch_x64.dll,
-    /// on the program's DLL allowlist). At rate 1 the source passes through unchanged.
+    /// on the program's DLL allowlist). At rate 1 the source passes through unchanged, and SoundTouch
+    /// is first called when another rate is set.
     /// </summary>
     public class VarispeedProvider : ISampleProvider, IDisposable
     {
@@ -26,10 +27,6 @@ namespace Evritra.Voice.MeetingAssistant.Controls
             _profile = profile;
             _channels = source.WaveFormat.Channels;
             _sourceBuffer = new float[source.WaveFormat.SampleRate * _channels * readDurationMs / 1000];
-            _handle = soundtouch_createInstance();
-            soundtouch_setSampleRate(_handle, (uint)source.WaveFormat.SampleRate);
-            soundtouch_setChannels(_handle, (uint)_channels);
-            soundtouch_setSetting(_handle, (int)SoundTouchSettings.UseAaFilter, profile.UseAntiAliasing ? 1 : 0);
         }
 
         public WaveFormat WaveFormat => _source.WaveFormat;
@@ -45,6 +42,13 @@ namespace Evritra.Voice.MeetingAssistant.Controls
                 if (_playbackRate == value)
                 {
                     return;
+                }
+                if (_handle == IntPtr.Zero)
+                {
+                    _handle = soundtouch_createInstance();
+                    soundtouch_setSampleRate(_handle, (uint)_source.WaveFormat.SampleRate);
+                    soundtouch_setChannels(_handle, (uint)_channels);
+                    soundtouch_setSetting(_handle, (int)SoundTouchSettings.UseAaFilter, _profile.UseAntiAliasing ? 1 : 0);
                 }
                 _playbackRate = value;
                 soundtouch_clear(_handle);
