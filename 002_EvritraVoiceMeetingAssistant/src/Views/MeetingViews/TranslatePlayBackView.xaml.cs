@@ -350,7 +350,8 @@ namespace Evritra.Voice.MeetingAssistant.Views.MeetingViews
                     directoryName = null;
                 }
                 // Move runs on every drop-down close while a record is loaded, whether or not the
-                // selection changed, and marks the list for refresh on Back.
+                // selection changed (unchanged, it is the record's own folder, which Move leaves it
+                // in), and marks the list for refresh on Back.
                 HistoryManager.Instance.Move(_viewModel.currentHistory, directoryName);
                 _viewModel.ItemNameChanged = true;
             }
@@ -599,6 +600,37 @@ namespace Evritra.Voice.MeetingAssistant.Views.MeetingViews
         private void Del_Click(object sender, RoutedEventArgs e)
         {
             DelPopup.IsOpen = !DelPopup.IsOpen;
+        }
+
+        /// <summary>
+        /// Callback for the Delete button of the Delete popup: after the records view's confirm
+        /// dialog, the page goes back to the list as Back does, and the record is deleted.
+        /// </summary>
+        private void DelBtn_Click(object sender, RoutedEventArgs e)
+        {
+            DelPopup.IsOpen = false;
+            if (ViewModelManager.Instance.ShowMessageDialogEvent != null)
+            {
+                var args = new ChangeViewEventArgs
+                {
+                    ToView = ViewType.INFO_DIALOG,
+                    MainMessage = StringResources.Records_MakesureDelete,
+                    Title = StringResources.Dialog_Confirm_Title,
+                    MessageDialogType = Dialog_Type.ONLY_ONE_BUTTON,
+                    Owner = ViewType.MainView,
+                    YesBtn_Text = StringResources.DelText,
+                    NoBtn_Text = StringResources.Cancel,
+                    Data = false
+                };
+                if (true == ViewModelManager.Instance.ShowMessageDialogEvent(args))
+                {
+                    // Back leaves for the list from any view but the transcription one.
+                    _viewModel.CurrentView = PlayBackView.Translate;
+                    Back_Click(sender, e);
+                    HistoryManager.Instance.MeetingDelete(_viewModel.currentHistory);
+                    ViewModelManager.Instance.RecordsViewModelInstance.RefreshHistoryList();
+                }
+            }
         }
         /// <summary>
         /// Callback for the Sepeed Button of the Playback view

@@ -29,7 +29,7 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
 
         public MeetingContentItemType ContentType = MeetingContentItemType.Transcribe;
 
-        public TimeSpan? TimeStartOffset;
+        public TimeSpan? TimeStartOffset { get; set; }
         public TimeSpan? TimeEndOffset;
         public string SourceText;
         public string TargetText;

@@ -53,6 +53,9 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
         private ZDEL_MeetingHistoryContentItem _selectedItem;
         private string _transcribeBtnText;
         private ImageSource _transcribeImg;
+        private TimeSpan _audioDuration;
+        private string _audioPath;
+        private string _recordLocation;
 
         public HistoryProperty currentHistory { get; set; }
 
@@ -68,9 +71,25 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
             }
         }
 
-        public TimeSpan AudioDuration { get; set; }
+        public TimeSpan AudioDuration
+        {
+            get { return _audioDuration; }
+            set
+            {
+                _audioDuration = value;
+                OnPropertyChanged("AudioDuration");
+            }
+        }
 
-        public string AudioPath { get; set; }
+        public string AudioPath
+        {
+            get { return _audioPath; }
+            set
+            {
+                _audioPath = value;
+                OnPropertyChanged("AudioPath");
+            }
+        }
 
         public bool HasAudioFile { get; set; }
 
@@ -238,7 +257,20 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
         }
 
         /// <summary>
-        /// The names of the languages the record has a transcription in.
+        /// The entry of RecordsLocationList that holds the record: its folder, or the first entry.
+        /// </summary>
+        public string RecordLocation
+        {
+            get { return _recordLocation; }
+            set
+            {
+                _recordLocation = value;
+                OnPropertyChanged("RecordLocation");
+            }
+        }
+
+        /// <summary>
+        /// The names of the languages the record has a transcription in (a translation: its two).
         /// </summary>
         public IList<string> TransResultLanguagesList
         {
@@ -296,7 +328,6 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
             AudioPath = HistoryManager.Instance.GetRecordingPath(item);
             HasAudioFile = HistoryManager.Instance.ExistAudioFile(item);
             string[] languages = HistoryManager.Instance.ExistTranscriptionList(item) ?? new string[0];
-            TransResultLanguagesList = languages.Select(id => LanguageConfig?.SupportedSourceLanguages.FirstOrDefault(l => l.ID == id)?.Name ?? id).ToList();
             foreach (var old in TranslateItems)
             {
                 old.ClearRegisteredEvents();
@@ -310,6 +341,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
                 {
                     lines.Add(NewLine(sentence.sourceText, sentence.targetText, sentence.start, sentence.end, sentence.side));
                 }
+                languages = new[] { source, target };
                 _language = null;
             }
             else
@@ -320,6 +352,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
                     lines.Add(NewLine(sentence.text, null, sentence.start, sentence.end, sentence.side));
                 }
             }
+            TransResultLanguagesList = languages.Select(id => LanguageConfig?.SupportedSourceLanguages.FirstOrDefault(l => l.ID == id)?.Name ?? id).ToList();
             for (int i = 0; i < lines.Count; i++)
             {
                 lines[i].ItemIndex = i;
@@ -395,6 +428,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
         public void UpdateHistoryLocation(HistoryProperty item)
         {
             ResetCreateFolder();
+            RecordLocation = HistoryManager.Instance.GetFolder(item)?.Name ?? RecordsLocationList[0];
         }
 
         private static ZDEL_MeetingHistoryContentItem NewLine(string source, string target, TimeSpan start, TimeSpan end, SpeechSide side)
@@ -403,6 +437,10 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
             {
                 TimeStartOffset = start,
                 TimeEndOffset = end,
+                DisplaySourceText_latest = source,
+                DisplayTargetText_latest = target,
+                DisplaySourceTextArgs = new ZDEL_MeetingHistoryContentItem.DisplayTextArgs { isSource = true },
+                DisplayTargetTextArgs = new ZDEL_MeetingHistoryContentItem.DisplayTextArgs(),
                 ItemSpeaker = new Speaker { Id = side == SpeechSide.Local ? "1" : "2", Name = side.ToString() }
             };
         }
