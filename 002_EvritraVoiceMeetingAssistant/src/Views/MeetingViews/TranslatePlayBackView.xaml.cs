@@ -633,6 +633,119 @@ namespace Evritra.Voice.MeetingAssistant.Views.MeetingViews
             }
         }
         /// <summary>
+        /// A line's text box (Tag "True" for the source side) shows the line's text with the
+        /// highlight, search and search-focus marks of its DisplayTextArgs, again on each new args.
+        /// </summary>
+        public static readonly DependencyProperty LineTextArgsProperty = DependencyProperty.RegisterAttached(
+            "LineTextArgs", typeof(ZDEL_MeetingHistoryContentItem.DisplayTextArgs), typeof(TranslatePlayBackView), new PropertyMetadata(null, OnLineTextArgsChanged));
+
+        public static ZDEL_MeetingHistoryContentItem.DisplayTextArgs GetLineTextArgs(DependencyObject box)
+        {
+            return (ZDEL_MeetingHistoryContentItem.DisplayTextArgs)box.GetValue(LineTextArgsProperty);
+        }
+
+        public static void SetLineTextArgs(DependencyObject box, ZDEL_MeetingHistoryContentItem.DisplayTextArgs args)
+        {
+            box.SetValue(LineTextArgsProperty, args);
+        }
+
+        private static bool _isShowingLine;
+
+        private static void OnLineTextArgsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            RichTextBox box = (RichTextBox)d;
+            ZDEL_MeetingHistoryContentItem.DisplayTextArgs args = e.NewValue as ZDEL_MeetingHistoryContentItem.DisplayTextArgs;
+            if (!(box.DataContext is ZDEL_MeetingHistoryContentItem item) || args == null)
+            {
+                return;
+            }
+            _isShowingLine = true;
+            box.Document = new FlowDocument(new Paragraph(new Run(("True".Equals(box.Tag) ? item.DisplaySourceText : item.DisplayTargetText) ?? "")));
+            PaintPairs(box.Document, args.highlightPairs, args.highlightBrush ?? Application.Current.Resources["TranslateView.Highlight.Background"] as Brush);
+            PaintPairs(box.Document, args.searchPairs, args.searchBrush);
+            PaintPairs(box.Document, args.searchFocusPairs, args.searchFocusBrush);
+            _isShowingLine = false;
+        }
+
+        /// <summary>
+        /// Paints each "start,length" pair of character offsets into the text.
+        /// </summary>
+        private static void PaintPairs(FlowDocument document, string pairs, Brush brush)
+        {
+            if (string.IsNullOrEmpty(pairs) || brush == null)
+            {
+                return;
+            }
+            foreach (string pair in pairs.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] startLength = pair.Split(',');
+                int start = int.Parse(startLength[0]);
+                new TextRange(PositionAt(document, start), PositionAt(document, start + int.Parse(startLength[1])))
+                    .ApplyPropertyValue(TextElement.BackgroundProperty, brush);
+            }
+        }
+
+        private static TextPointer PositionAt(FlowDocument document, int offset)
+        {
+            for (TextPointer pointer = document.ContentStart; pointer != null; pointer = pointer.GetNextContextPosition(LogicalDirection.Forward))
+            {
+                if (pointer.GetPointerContext(LogicalDirection.Forward) == TextPointerContext.Text)
+                {
+                    int length = pointer.GetTextRunLength(LogicalDirection.Forward);
+                    if (offset <= length)
+                    {
+                        return pointer.GetPositionAtOffset(offset);
+                    }
+                    offset -= length;
+                }
+            }
+            return document.ContentEnd;
+        }
+
+        /// <summary>
+        /// An edit of a line's box reaches the line's display text, which StoreFile writes.
+        /// </summary>
+        private void LineText_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            RichTextBox box = (RichTextBox)sender;
+            if (_isShowingLine || !(box.DataContext is ZDEL_MeetingHistoryContentItem item))
+            {
+                return;
+            }
+            string text = new TextRange(box.Document.ContentStart, box.Document.ContentEnd).Text;
+            text = text.EndsWith("\r\n") ? text.Substring(0, text.Length - 2) : text;
+            if ("True".Equals(box.Tag))
+            {
+                item.DisplaySourceText = text;
+            }
+            else
+            {
+                item.DisplayTargetText = text;
+            }
+        }
+
+        private void LineText_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            RaiseLineEvent((RichTextBox)sender, true);
+        }
+
+        private void LineText_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            RaiseLineEvent((RichTextBox)sender, false);
+        }
+
+        /// <summary>
+        /// The line of the box offers its highlight commands for the box's selection.
+        /// </summary>
+        private static void RaiseLineEvent(RichTextBox box, bool isContextMenu)
+        {
+            if (box.DataContext is ZDEL_MeetingHistoryContentItem item)
+            {
+                HistoryEditViewModel.RaiseLineEvent(new object[] { box, item.ItemIndex }, "True".Equals(box.Tag), isContextMenu);
+            }
+        }
+
+        /// <summary>
         /// Callback for the Sepeed Button of the Playback view
         /// </summary>
         /// <param name="sender"></param>

@@ -27,6 +27,17 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
         public static event Action<object> EHistoryItemPreviewSourceMouseLeftButtonUpCommand;
         public static event Action<object> EHistoryItemPreviewTargetMouseLeftButtonUpCommand;
 
+        /// <summary>
+        /// Hands a line box's context-menu opening, or its left-button release, to the lines.
+        /// </summary>
+        public static void RaiseLineEvent(object args, bool isSource, bool isContextMenu)
+        {
+            Action<object> handler = isContextMenu
+                ? (isSource ? EHistoryItemSourceContextMenuOpening : EHistoryItemTargetContextMenuOpening)
+                : (isSource ? EHistoryItemPreviewSourceMouseLeftButtonUpCommand : EHistoryItemPreviewTargetMouseLeftButtonUpCommand);
+            handler?.Invoke(args);
+        }
+
         public event Action<HistoryProperty> LoadAudioPlayerEvent;
         public event EventHandler<PlayEventArgs> PlayPositionEvent;
         public event Action<bool> ScrollListEvent;
