@@ -105,5 +105,21 @@ namespace MeetingAssistant.Tests.ViewModels
             Assert.Equal(new[] { "项目A" }, mRecords.HistoryList.Select(n => n.Property.Name));
             Assert.Equal(kept, Assert.Single(Node("项目A").Children).Property);
         }
+
+        [Fact]
+        public void CheckedFolderIsDeletedWithAllItsRecordsUnderAFilter()
+        {
+            mManager.CreateFolder("项目A");
+            Transcription("周会", "项目A");
+            var recording = mManager.CreateMeeting(MeetingType.Recording);
+            mManager.StopRecording(recording);
+            mManager.Move(recording, "项目A");
+            mRecords.LoadHistoryList(MeetingType.TRANSCRIPTION, SortBy.OPERATIONTIME);
+
+            Node("项目A").IsChecked = true;
+            mRecords.IteratorDeleteFiles(true);
+
+            Assert.Empty(mManager.GetHistory());
+        }
     }
 }

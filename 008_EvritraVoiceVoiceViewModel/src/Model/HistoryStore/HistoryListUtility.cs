@@ -38,14 +38,15 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
         }
 
         /// <summary>
-        /// Matches by list membership and folder type only. A folder nested in another folder, or a
+        /// Matches by ItemID, so a copy of the folder (a filtered list's) or one from before a reload
+        /// still finds the list's own folder. A null folder, a folder nested in another folder, or a
         /// meeting, gives null.
         /// </summary>
         public static HistoryProperty FindFolder(List<HistoryProperty> list, HistoryProperty folder)
         {
-            if (list.Contains(folder) && folder.Type == MeetingType.Folder)
+            if (folder != null)
             {
-                return folder;
+                return FindFolderByID(list, folder.ItemID);
             }
             return null;
         }
