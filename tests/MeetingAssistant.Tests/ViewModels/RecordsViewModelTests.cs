@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Evritra.Voice.Common.Settings;
 using Evritra.Voice.VoiceViewModel.Model.HistoryStore;
@@ -120,6 +121,18 @@ namespace MeetingAssistant.Tests.ViewModels
             mRecords.IteratorDeleteFiles(true);
 
             Assert.Empty(mManager.GetHistory());
+        }
+
+        [Fact]
+        public void ListIsReloadedWhenTheStoreReloads()
+        {
+            mRecords.LoadHistoryList(MeetingType.ALL, SortBy.OPERATIONTIME);
+            mManager.CreateFolder("项目A");
+
+            // As the store does after a cloud sync or an offline transcription.
+            ((HistoryManager.HistoryReloadHander)typeof(HistoryManager).GetField("EHistoryReloadHander", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mManager))?.Invoke();
+
+            Assert.Equal(new[] { "项目A" }, mRecords.HistoryList.Select(n => n.Property.Name));
         }
     }
 }

@@ -22,6 +22,15 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.MeetingRecords
         private ObservableCollection<RecordsHistoryInfo> _searchResultList = new ObservableCollection<RecordsHistoryInfo>();
         private double _treeViewWidth;
 
+        /// <summary>
+        /// The list is loaded again whenever the store reloads (after a cloud sync or an offline
+        /// transcription).
+        /// </summary>
+        public RecordsViewModel()
+        {
+            HistoryManager.Instance.EHistoryReloadHander += RefreshHistoryList;
+        }
+
         public ObservableCollection<RecordsHistoryInfo> HistoryList
         {
             get { return _historyList; }
