@@ -446,6 +446,16 @@ namespace Evritra.Voice.MeetingAssistant.Views.MeetingRecords
             }
         }
 
+        private void RenameMenuClick(object sender, RoutedEventArgs e)
+        {
+            _viewModel.RenameItem(((sender as FrameworkElement).DataContext as RecordsHistoryInfo).Property);
+        }
+
+        private void MoveMenuClick(object sender, RoutedEventArgs e)
+        {
+            _viewModel.MoveItem(((sender as FrameworkElement).DataContext as RecordsHistoryInfo).Property);
+        }
+
         private void TreeViewSizeChanged(object sender, SizeChangedEventArgs e)
         {
             // Only width changes are passed on; height-only resizes are ignored.

@@ -1,5 +1,7 @@
 using Evritra.Voice.Common;
 using Evritra.Voice.Common.Settings;
+using Evritra.Voice.Localization.PresenterDisplay;
+using Evritra.Voice.VoiceViewModel.Model;
 using Evritra.Voice.VoiceViewModel.Model.HistoryStore;
 using System;
 using System.Collections.Generic;
@@ -10,7 +12,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.MeetingRecords
 {
     /// <summary>
     /// The meeting records page: the records tree from the records store, filtered and sorted, the
-    /// search by name, and deleting and exporting the checked records.
+    /// search by name, deleting and exporting the checked records, and renaming and moving one.
     /// </summary>
     public class RecordsViewModel : ViewModelBase
     {
@@ -149,6 +151,41 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.MeetingRecords
                 HistoryErrorCode code = HistoryManager.Instance.ExportFile(folder, meeting);
                 Logger.Instance.Info(ClassName, "IteratorExportFiles", meeting.Name + ": " + code);
             }
+        }
+
+        /// <summary>
+        /// Opens the rename dialog on a record or folder, which renames it in the store; the list is
+        /// reloaded once it is renamed.
+        /// </summary>
+        public void RenameItem(HistoryProperty item)
+        {
+            bool? renamed = ViewModelManager.Instance.ShowMessageDialogEvent?.Invoke(new ChangeViewEventArgs
+            {
+                ToView = ViewType.FileRenameDialog,
+                Title = StringResources.Records_OperationRename,
+                MainMessage = item.Name,
+                Owner = ViewType.MEETING_RECORDS,
+                Data = item
+            });
+            if (renamed == true)
+            {
+                RefreshHistoryList();
+            }
+        }
+
+        /// <summary>
+        /// Opens the move dialog on a record, which moves it into the chosen folder and reloads the
+        /// list.
+        /// </summary>
+        public void MoveItem(HistoryProperty item)
+        {
+            ViewModelManager.Instance.ShowMessageDialogEvent?.Invoke(new ChangeViewEventArgs
+            {
+                ToView = ViewType.MoveToDialog,
+                Title = StringResources.Records_OperationMove,
+                Owner = ViewType.MEETING_RECORDS,
+                Data = item
+            });
         }
 
         public void NewWidth(double width)
