@@ -446,6 +446,18 @@ namespace Evritra.Voice.MeetingAssistant.Views.MeetingRecords
             }
         }
 
+        /// <summary>
+        /// Opens a record of the tree as a search result is opened; a folder is no record to open.
+        /// </summary>
+        private void TreeItemDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            RecordsHistoryInfo historyInfo = (sender as FrameworkElement).DataContext as RecordsHistoryInfo;
+            if (historyInfo.Property.Type != MeetingType.Folder)
+            {
+                GotoPlaybackView(historyInfo.Property);
+            }
+        }
+
         private void RenameMenuClick(object sender, RoutedEventArgs e)
         {
             _viewModel.RenameItem(((sender as FrameworkElement).DataContext as RecordsHistoryInfo).Property);
