@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using Evritra.Voice.Common.Settings;
 using Evritra.Voice.VoiceViewModel.Model.HistoryStore;
+using Evritra.Voice.VoiceViewModel.ViewModel.Meeting;
 using Evritra.Voice.VoiceViewModel.ViewModel.MeetingRecords;
 using MeetingAssistant.Tests.HistoryStore;
 using Xunit;
@@ -133,6 +134,18 @@ namespace MeetingAssistant.Tests.ViewModels
             ((HistoryManager.HistoryReloadHander)typeof(HistoryManager).GetField("EHistoryReloadHander", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mManager))?.Invoke();
 
             Assert.Equal(new[] { "项目A" }, mRecords.HistoryList.Select(n => n.Property.Name));
+        }
+
+        [Fact]
+        public void RecordingThatFailsToStartLeavesNoRecord()
+        {
+            // No capture device: the native recorder does not start.
+            Environment.SetEnvironmentVariable("NATIVEMODEL_WAV", null);
+
+            Assert.False(new RecorderViewModel().StartRecording());
+
+            Assert.Empty(mManager.GetHistory());
+            Assert.Null(HistoryListUtility.OnGoingItem);
         }
     }
 }

@@ -28,6 +28,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Meeting
         private bool _displayFolderNameErrControl;
         private double _horizontalAdjust;
         private IList<string> _recordsLocationList = new List<string>();
+        private System.Collections.IList _voiceLineList;
 
         public Action<RecordSessionStatus> SessionStatusChanged;
 
@@ -48,7 +49,11 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Meeting
         /// </summary>
         public ICommand StopRecordingCommand { get; }
 
-        public List<Line> VoiceLineList { get; } = new List<Line>();
+        /// <summary>
+        /// Made on first use, so that this view model also loads where WPF's Line is missing (the
+        /// tests under Mono).
+        /// </summary>
+        public List<Line> VoiceLineList => (List<Line>)(_voiceLineList ?? (_voiceLineList = new List<Line>()));
 
         public DateTime RecordDuration { get; set; }
 
@@ -123,7 +128,8 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Meeting
         }
 
         /// <summary>
-        /// Creates the record and starts the recorder on it; false when the recorder does not start.
+        /// Creates the record and starts the recorder on it; false, with the record deleted again,
+        /// when the recorder does not start.
         /// </summary>
         public bool StartRecording()
         {
@@ -132,6 +138,8 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Meeting
             if (!VoiceRecorder.Instance.StartRecord(InputSourceType.Mixing, path, SelectSoundDevice?.DeviceID, null))
             {
                 Logger.Instance.Error(ClassName, "StartRecording", "The recorder did not start on " + path);
+                HistoryListUtility.OnGoingItem = null;
+                HistoryManager.Instance.MeetingDelete(item);
                 return false;
             }
             _currentMeeting = item;
