@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Evritra.Voice.Common.Settings;
 using Evritra.Voice.VoiceViewModel.Model.HistoryStore;
+using Evritra.Voice.VoiceViewModel.ViewModel.Meeting;
 using Evritra.Voice.VoiceViewModel.ViewModel.MeetingRecords;
 using MeetingAssistant.Tests.HistoryStore;
 using Xunit;
@@ -104,6 +106,46 @@ namespace MeetingAssistant.Tests.ViewModels
             mRecords.RefreshHistoryList();
             Assert.Equal(new[] { "项目A" }, mRecords.HistoryList.Select(n => n.Property.Name));
             Assert.Equal(kept, Assert.Single(Node("项目A").Children).Property);
+        }
+
+        [Fact]
+        public void CheckedFolderIsDeletedWithAllItsRecordsUnderAFilter()
+        {
+            mManager.CreateFolder("项目A");
+            Transcription("周会", "项目A");
+            var recording = mManager.CreateMeeting(MeetingType.Recording);
+            mManager.StopRecording(recording);
+            mManager.Move(recording, "项目A");
+            mRecords.LoadHistoryList(MeetingType.TRANSCRIPTION, SortBy.OPERATIONTIME);
+
+            Node("项目A").IsChecked = true;
+            mRecords.IteratorDeleteFiles(true);
+
+            Assert.Empty(mManager.GetHistory());
+        }
+
+        [Fact]
+        public void ListIsReloadedWhenTheStoreReloads()
+        {
+            mRecords.LoadHistoryList(MeetingType.ALL, SortBy.OPERATIONTIME);
+            mManager.CreateFolder("项目A");
+
+            // As the store does after a cloud sync or an offline transcription.
+            ((HistoryManager.HistoryReloadHander)typeof(HistoryManager).GetField("EHistoryReloadHander", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mManager))?.Invoke();
+
+            Assert.Equal(new[] { "项目A" }, mRecords.HistoryList.Select(n => n.Property.Name));
+        }
+
+        [Fact]
+        public void RecordingThatFailsToStartLeavesNoRecord()
+        {
+            // No capture device: the native recorder does not start.
+            Environment.SetEnvironmentVariable("NATIVEMODEL_WAV", null);
+
+            Assert.False(new RecorderViewModel().StartRecording());
+
+            Assert.Empty(mManager.GetHistory());
+            Assert.Null(HistoryListUtility.OnGoingItem);
         }
     }
 }
