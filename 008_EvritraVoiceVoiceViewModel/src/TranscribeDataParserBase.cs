@@ -536,8 +536,8 @@ namespace Evritra.Voice.VoiceViewModel
                     "ProcessTranslateData",
                     "Begin");
 
-            // Results that arrive while the engine is not started are discarded.
-            if (EngineStateForUser != SpeechEngineStateEnum.Started)
+            // Results that arrive while the engine is neither started nor stopping are discarded.
+            if (EngineStateForUser != SpeechEngineStateEnum.Started && EngineStateForUser != SpeechEngineStateEnum.Stopping)
             {
                 return;
             }

@@ -195,6 +195,13 @@ static void *capture(void *arg)
         if (!deliver(s, 2, ms, mic, sizeof mic, spk, sizeof spk) || !deliver(s, 4, im > is ? im : is, NULL, 0, NULL, 0))
             break;
     }
+    pthread_mutex_lock(&lock);
+    if (current == s) {
+        /* Ended by itself: no StopRecord waits for it, and the next one finds no session. */
+        current = NULL;
+        pthread_detach(s->thread);
+    }
+    pthread_mutex_unlock(&lock);
     if (s->out != NULL) {
         write_header(s);
         fclose(s->out);
@@ -209,16 +216,17 @@ static void stop_session(void)
 {
     pthread_mutex_lock(&lock);
     session *s = current;
+    pthread_t thread = s != NULL ? s->thread : pthread_self();
     current = NULL;
     if (s != NULL)
         s->stop = 1;
     pthread_mutex_unlock(&lock);
     if (s == NULL)
         return;
-    if (pthread_equal(s->thread, pthread_self()))
-        pthread_detach(s->thread);
+    if (pthread_equal(thread, pthread_self()))
+        pthread_detach(thread);
     else
-        pthread_join(s->thread, NULL);
+        pthread_join(thread, NULL);
     log_line("StopRecord");
 }
 

@@ -3,7 +3,8 @@
 # server (HttpRequestAgent: access tokens, speech configuration, fields, and the speech websocket of
 # VsiClient), the offline transcription server (VoiceTranscription: wav2txt, getTaskStatus), the UDS
 # sign-in (UDSAuth) and storage (UDSStoreController) servers, the update feed (UpgradeChecker), and the
-# balance behind the speech service. Speech is recognised by Debian's pocketsphinx with its US English
+# balance behind the speech service with its recharge page (a plain page of the stand-in that sells
+# nothing). Speech is recognised by Debian's pocketsphinx with its US English
 # model (python3-pocketsphinx, pocketsphinx-en-us); a translation, which no package here can do, repeats
 # the recognised text. The balance is zero until a test's own call (POST /standin/balance) gives one.
 # The CMS server (CMSDevice) lists the meeting-device types of the --devices file with the size and
@@ -426,12 +427,22 @@ class Handler(http.server.BaseHTTPRequestHandler):
             return self.answer(401)
         with lock:
             seconds = int(state['balance'])
-        self.answer(200, {'data': [{'balType': 'DEVICE_BAL', 'balValue': seconds, 'freeBalValue': 0, 'unit': 'second'}]})
+        self.answer(200, {'data': [{'type': 'DEVICE_BAL', 'balValue': seconds, 'freeBalValue': 0, 'unit': 'second'}]})
 
     def post_balance(self, rest, query):
         with lock:
             state['balance'] = float(json.loads(self.body())['seconds'])
         self.answer(200, {'seconds': state['balance']})
+
+    # --- the recharge page: a plain page of the stand-in that sells nothing ---
+    def get_payment_address(self, rest, query):
+        if not self.cui_authed():
+            return self.answer(401)
+        self.answer(200, {'url': 'http://' + self.headers['Host'] + '/standin/payment'})
+
+    def get_payment_page(self, rest, query):
+        self.answer(200, b'<html><body>Cloud stand-in: nothing is sold here; the balance is unchanged.</body></html>',
+                    {'Content-Type': 'text/html'})
 
 
 ROUTES = [('/fusionservice/auth/v1.0/', Handler.post_cui_auth), ('/fusionservice/vtt/v1.0/', Handler.get_cui_vtt),
@@ -442,6 +453,8 @@ ROUTES = [('/fusionservice/auth/v1.0/', Handler.post_cui_auth), ('/fusionservice
           ('/consumer-storage-service/v1', Handler.delete_uds_store),
           ('/consumer-storage-service', Handler.get_uds_store), ('/dtsw/', Handler.get_feed),
           ('/standin/balance', Handler.post_balance), ('/fusionservice/payment/v1.0/balance', Handler.get_balance),
+          ('/fusionservice/payment/v1.0/webpage', Handler.get_payment_address),
+          ('/standin/payment', Handler.get_payment_page),
           ('/cms/', Handler.get_cms), ('/cms/', Handler.post_cms)]
 
 

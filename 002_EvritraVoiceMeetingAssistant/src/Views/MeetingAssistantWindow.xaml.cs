@@ -331,15 +331,15 @@ namespace Evritra.Voice.MeetingAssistant.Views
             }
             CustomMessageDialog dialog = new CustomMessageDialog(new MessageDialogInfo
             {
-              Title = args.Title,
+              Title = args.Title ?? StringResources.ApplicationName,
               MessageDialogType = args.MessageDialogType,
               OwnerView = args.FromView,
-              MainMessage = args.MainMessage,
+              MainMessage = args.MainMessage ?? StringResources.ServiceExpiredReminder,
               Subtopic = args.SubMessage,
               ShowAnyMoreCheck = args.ShowCheckOption,
               Data = args.Data,
-              YesBtn_Text = args.YesBtn_Text,
-              NoBtn_Text = args.NoBtn_Text,
+              YesBtn_Text = args.YesBtn_Text ?? StringResources.TranscribePurchase,
+              NoBtn_Text = args.NoBtn_Text ?? StringResources.Dialog_Cancel,
               Placement = placement,
               CoordRect = args.Coord,
               IsBlueBG = true,

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -147,7 +148,15 @@ namespace MeetingAssistant.Tests.Cloud
             _server.GiveBalance(600);
             SpeechSignIn();
 
-            Translate(received => received.Any(e => Final(e, "1")) && received.Any(e => Final(e, "2")));
+            // Stopped while the other side speaks (half a second of its loud audio after the local
+            // sentence): the server ends that sentence on stop and its result still arrives.
+            int atStop = 0;
+            Translate(received =>
+            {
+                bool speaking = received.SkipWhile(e => !Final(e, "1")).Count(e => e.SoundIntensity > 5) >= 5;
+                atStop = received.Count;
+                return speaking;
+            });
 
             Assert.Equal(EngineTranslationStatus.Running, _received.First().Data);
             // Live audio is cut into sentences at pauses, as it arrives, so the words of a sentence
@@ -157,6 +166,7 @@ namespace MeetingAssistant.Tests.Cloud
             Assert.False(string.IsNullOrEmpty(local.SourceText));
             Assert.Equal((local.SourceText, "english", "chinese"), (local.TargetText, local.SourceLang, local.TargetLang));
             Assert.False(string.IsNullOrEmpty(remote.SourceText));
+            Assert.True(_received.IndexOf(remote) >= atStop, "the remote sentence ended before the stop");
             Assert.Equal(EngineTranslationStatus.Stopped, _received.Last().Data);
             Assert.Null(_received.Last().ErrorMsg);
         }
@@ -179,6 +189,11 @@ namespace MeetingAssistant.Tests.Cloud
         {
             _server.GiveBalance(0);
             SpeechSignIn();
+            // The recharge page opens and sells nothing.
+            using (var client = new WebClient())
+            {
+                client.DownloadString(HttpRequestAgent.GetWebpagePaymentAddress().Result);
+            }
             BalanceManager.Instance.GetAvailableTimeAsync(true).Wait();
             Assert.Equal(0, BalanceManager.Instance.CurrentAccount.BalValue);
 
@@ -186,7 +201,7 @@ namespace MeetingAssistant.Tests.Cloud
             BalanceManager.Instance.GetAvailableTimeAsync(false).Wait();
             Assert.Equal(0, BalanceManager.Instance.CurrentAccount.BalValue);
             BalanceManager.Instance.GetAvailableTimeAsync(true).Wait();
-            Assert.Equal(600, BalanceManager.Instance.CurrentAccount.BalValue);
+            Assert.Equal((600, "DEVICE_BAL"), (BalanceManager.Instance.CurrentAccount.BalValue, BalanceManager.Instance.CurrentAccount.BalType));
         }
 
         [Fact]

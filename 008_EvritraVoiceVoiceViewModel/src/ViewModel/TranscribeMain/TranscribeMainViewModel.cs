@@ -11,6 +11,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Input;
 
 namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
 {
@@ -28,6 +29,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
         private bool _subtitleWindowOpen;
         private string _meetingName;
         private int _soundIntensity;
+        private TaskCompletionSource<bool> _stopped;
 
         /// <summary>
         /// Raised to open a stored meeting in the play-back view, with the language to show.
@@ -38,7 +40,13 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
         {
             SpeakerVisibility = Visibility.Visible;
             SpeechServiceManager.Instance.TranslationEvent += OnTranslationEvent;
+            StopTranslationCommand = new DelegateCommand(param => WillCloseWindow());
         }
+
+        /// <summary>
+        /// Ends the live session as closing the window does, after the user confirms.
+        /// </summary>
+        public ICommand StopTranslationCommand { get; }
 
         public TranscribeLanguageConfig ConfigInstance { get; } = new TranscribeLanguageConfig();
 
@@ -189,7 +197,8 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
         }
 
         /// <summary>
-        /// Stops the engine's session and stores the meeting with its text.
+        /// Stops the engine's session and stores the meeting with its text, once the engine confirms
+        /// the stop, so the results the server sends on stop are kept.
         /// </summary>
         public async Task StopTranslation()
         {
@@ -198,7 +207,9 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
                 return;
             }
             EngineStateForUser = SpeechEngineStateEnum.Stopping;
+            _stopped = new TaskCompletionSource<bool>();
             await SpeechServiceManager.Instance.StopTranslation();
+            await Task.WhenAny(_stopped.Task, Task.Delay(TimeSpan.FromSeconds(10)));
             HistoryProperty item = ConfigInstance.CurrentNewMeetingItem;
             var items = TranscribeDataItems.ToList();
             if (IsTranslation)
@@ -280,6 +291,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
                     RunOnUI(() => ProcessTranscribeData(e));
                     break;
                 case EngineTranslationStatus.Stopped:
+                    _stopped?.TrySetResult(true);
                     if (string.IsNullOrEmpty(code))
                     {
                         EngineStateForUser = SpeechEngineStateEnum.Ready;
