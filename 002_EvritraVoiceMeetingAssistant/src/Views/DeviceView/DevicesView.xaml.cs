@@ -4,19 +4,23 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using Evritra.Voice.Common;
 using Evritra.Voice.Common.CMSCloudAPI;
 using Evritra.Voice.Localization.PresenterDisplay;
 using Evritra.Voice.MeetingAssistant.Controls;
 using Evritra.Voice.MeetingAssistant.Device;
 using Evritra.Voice.MeetingAssistant.Device.EvritraMeetingDevices;
+using Evritra.Voice.MeetingAssistant.Utility;
 using Evritra.Voice.MeetingAssistant.Views.DeviceView.Data;
 
 namespace Evritra.Voice.MeetingAssistant.Views.DeviceView
 {
     /// <summary>
-    /// The meeting devices, one DeviceBlock each in DeviceBlockPanel. It holds the device block
-    /// being worked on and the rename window, and applies the name the rename window confirms.
+    /// The meeting devices, one DeviceBlock each in DeviceBlockPanel, each in a Border of its own
+    /// that is the block's parent. A block's "more" button opens DeviceCheckMorePopup and makes it
+    /// the block being worked on; the view holds the rename window and shows the name the rename
+    /// window confirms on that block.
     /// Each time it is shown it checks the CMS server's device types and their firmware; a confirmed
     /// upgrade flashes the device, and the flash's result refreshes the watchdog and the list.
     /// </summary>
@@ -41,6 +45,8 @@ namespace Evritra.Voice.MeetingAssistant.Views.DeviceView
             DeviceRenameWindow.ERenameButtonClicked += OnRenameButtonClicked;
             DeviceBlock.EFWUpgradeIconMouseLeftButtonUp -= OnFWUpgradeClicked;
             DeviceBlock.EFWUpgradeIconMouseLeftButtonUp += OnFWUpgradeClicked;
+            DeviceBlock.ECheckMoreMouseClick -= OnCheckMoreClicked;
+            DeviceBlock.ECheckMoreMouseClick += OnCheckMoreClicked;
             ConcretDevice.ECallbackResult -= OnUpgradeResult;
             ConcretDevice.ECallbackResult += OnUpgradeResult;
             IsVisibleChanged += (s, e) =>
@@ -83,11 +89,13 @@ namespace Evritra.Voice.MeetingAssistant.Views.DeviceView
                         continue;
                     }
                     _upgradeInfos[device.deviceType] = info;
-                    var block = new DeviceBlock(this, info.fwVerOfDevice);
+                    var holder = new Border();
+                    var block = new DeviceBlock(holder, info.fwVerOfDevice);
+                    holder.Child = block;
                     block.DeviceNameTB.Text = device.deviceType;
                     block.DeviceTypeTB.Text = StringResources.DeviceView_Type + device.deviceType;
                     block.UpgradeIcon.Visibility = info.shouldFWUpgrade ? Visibility.Visible : Visibility.Collapsed;
-                    DeviceBlockPanel.Children.Add(block);
+                    DeviceBlockPanel.Children.Add(holder);
                 }
             }
             catch (Exception ex)
@@ -98,6 +106,36 @@ namespace Evritra.Voice.MeetingAssistant.Views.DeviceView
             {
                 _isRefreshing = false;
             }
+        }
+
+        /// <summary>
+        /// A block's "more" button (the block's Border is the target): the block, its device type and
+        /// the MAC address of its Bluetooth device become the operated block, and the popup opens below
+        /// the button, with the instruction and Q&amp;A buttons where the CMS list has their pages.
+        /// </summary>
+        private async void OnCheckMoreClicked(UIElement target)
+        {
+            if (!((target as Border)?.Child is DeviceBlock block) || _deviceList == null)
+            {
+                return;
+            }
+            string deviceType = block.DeviceTypeTB.Text.Replace(StringResources.DeviceView_Type, "");
+            CMSDeviceList.Devicelist device = _deviceList.FirstOrDefault(d => d.deviceType == deviceType);
+            BTDeviceBasicInfo btDevice = await DeviceUtility.Instance.FindBTDeviceAsync(deviceType);
+            OperatingBTDeviceBlockInfo = new BlockInfo
+            {
+                blockUI = block,
+                cmsDeviceList = new CMSDeviceList { devicelist = _deviceList },
+                deviceType = deviceType,
+                macAddr = btDevice?.macAddr
+            };
+            new Popup
+            {
+                PlacementTarget = block.CheckMoreBtn,
+                StaysOpen = false,
+                Child = new DeviceCheckMorePopup(_deviceList, deviceType, !string.IsNullOrEmpty(device?.guideUrl), !string.IsNullOrEmpty(device?.feedBackUrl)),
+                IsOpen = true
+            };
         }
 
         /// <summary>
@@ -141,12 +179,13 @@ namespace Evritra.Voice.MeetingAssistant.Views.DeviceView
 
         /// <summary>
         /// A name another device block already shows is a collision; otherwise the operated block
-        /// takes the name and the rename window closes.
+        /// takes the name and the rename window closes. The name is shown only: no place keeps a
+        /// device's name, so the next refresh shows the device type again.
         /// </summary>
         private void OnRenameButtonClicked(TextBox tb, string input)
         {
             var utility = new Utility.Utility();
-            if (DeviceBlockPanel.Children.OfType<DeviceBlock>().Any(block => block != OperatingBTDeviceBlockInfo.blockUI && block.DeviceNameTB.Text == input))
+            if (DeviceBlockPanel.Children.OfType<Border>().Select(holder => holder.Child).OfType<DeviceBlock>().Any(block => block != OperatingBTDeviceBlockInfo.blockUI && block.DeviceNameTB.Text == input))
             {
                 utility.SetDeviceRenameWindow(DeviceRenameStatus.NameCollision);
                 return;
