@@ -198,11 +198,12 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
 
         /// <summary>
         /// Stops the engine's session and stores the meeting with its text, once the engine confirms
-        /// the stop, so the results the server sends on stop are kept.
+        /// the stop, so the results the server sends on stop are kept. A stop already under way is
+        /// not started again, so the meeting is stored once.
         /// </summary>
         public async Task StopTranslation()
         {
-            if (IsTranslateEnd)
+            if (IsTranslateEnd || _stopped != null)
             {
                 return;
             }
@@ -226,6 +227,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.TranscribeMain
             }
             IsSaveFile = true;
             IsTranslateEnd = true;
+            _stopped = null;
             EngineStateForUser = SpeechEngineStateEnum.Ready;
             LoadHistoryEvent?.Invoke(item, IsTranslation ? null : ConfigInstance.CurrentTranscribeLanguage?.ID);
         }
