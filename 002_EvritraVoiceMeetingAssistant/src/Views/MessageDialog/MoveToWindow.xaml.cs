@@ -1,6 +1,6 @@
-using System.Linq;
 using System.Windows;
 using Evritra.Voice.VoiceViewModel.Model.HistoryStore;
+using Evritra.Voice.VoiceViewModel.ViewModel.MeetingRecords;
 
 namespace Evritra.Voice.MeetingAssistant.Views.MessageDialog
 {
@@ -15,7 +15,8 @@ namespace Evritra.Voice.MeetingAssistant.Views.MessageDialog
     }
 
     /// <summary>
-    /// Moves a record into one of the records folders; true once HistoryManager has moved it.
+    /// Moves a record to the top level (the first entry) or into one of the records folders, as the
+    /// playback page's location box does; true once HistoryManager has moved it.
     /// </summary>
     public partial class MoveToWindow : Window
     {
@@ -26,14 +27,14 @@ namespace Evritra.Voice.MeetingAssistant.Views.MessageDialog
             InitializeComponent();
             _windowInfo = windowInfo;
             TitleText.Text = windowInfo.Title;
-            FolderList.ItemsSource = HistoryManager.Instance.GetHistory().Where(item => item.Type == MeetingType.Folder).ToList();
+            FolderList.ItemsSource = RecordsViewModel.GetRecordsLocationList();
         }
 
         private void ConfirmBtn_Click(object sender, RoutedEventArgs e)
         {
-            if (FolderList.SelectedItem is HistoryProperty folder)
+            if (FolderList.SelectedItem is string folder)
             {
-                DialogResult = HistoryManager.Instance.Move((HistoryProperty)_windowInfo.Meeting, folder.Name) == HistoryErrorCode.Success;
+                DialogResult = HistoryManager.Instance.Move((HistoryProperty)_windowInfo.Meeting, FolderList.SelectedIndex == 0 ? null : folder) == HistoryErrorCode.Success;
             }
         }
     }
