@@ -319,9 +319,9 @@ namespace Evritra.Voice.Common
                 {
                     Logger.Instance.Error(ClassName, "AcceptClientProc", "EX : " + ex.Message);
 
-                    // Back-off after a failure: with one or no clients it waits for the next
-                    // signal; otherwise it retries after 10 s up to 5 times, then every 10 min.
-                    if (_clientContexts != null && _clientContexts.Count <= 1)
+                    // Back-off after a failure: with one client it waits until that client leaves;
+                    // otherwise it retries after 10 s up to 5 times, then every 10 min.
+                    if (_clientContexts != null && _clientContexts.Count == 1)
                     {
                         _namedPipeListenDone.WaitOne();
                     }
@@ -537,50 +537,50 @@ namespace Evritra.Voice.Common
             lock (_messageCbList)
             {
                 _lastSerialnum++;
-            }
 
-            // Wraps before 0xffff and skips 0, keeping numbers in 1 to 0xfffe.
-            if (_lastSerialnum >= 0xffff || _lastSerialnum == 0)
-            {
-                Logger.Instance.Info(ClassName, "PushCallback", "serial number is 0xff");
-                _lastSerialnum = 1;
-            }
-
-            do
-            {
-                if (!_messageCbList.ContainsKey(_lastSerialnum))
+                // Wraps before 0xffff and skips 0, keeping numbers in 1 to 0xfffe.
+                if (_lastSerialnum >= 0xffff || _lastSerialnum == 0)
                 {
-                    var item = new MessageCallbackItem();
-                    item.Callback = callbak;
-                    item.OverTimer = new Timer(OnSendMessageTimer, _lastSerialnum, 10 * 1000, Timeout.Infinite);
-
-                    _messageCbList.Add(_lastSerialnum, item);
-                    Logger.Instance.Info(ClassName, "PushCallback", $"Add Msg callback {_lastSerialnum}");
-                    return _lastSerialnum;
+                    Logger.Instance.Info(ClassName, "PushCallback", "serial number is 0xff");
+                    _lastSerialnum = 1;
                 }
 
-                _lastSerialnum++;
-            } while (_lastSerialnum < 0xffff);
+                do
+                {
+                    if (!_messageCbList.ContainsKey(_lastSerialnum))
+                    {
+                        var item = new MessageCallbackItem();
+                        item.Callback = callbak;
+                        item.OverTimer = new Timer(OnSendMessageTimer, _lastSerialnum, 10 * 1000, Timeout.Infinite);
 
-            // Every number up to 0xfffe is in use: all pending callbacks are failed with Error and
-            // the table restarts at 1.
-            Logger.Instance.Error(ClassName, "PushCallback", "Callback list overflow, empty list.");
+                        _messageCbList.Add(_lastSerialnum, item);
+                        Logger.Instance.Info(ClassName, "PushCallback", $"Add Msg callback {_lastSerialnum}");
+                        return _lastSerialnum;
+                    }
 
-            foreach (MessageCallbackItem item in _messageCbList.Values)
-            {
-                item.OverTimer.Dispose();
-                item.Callback?.Invoke(MsgFinishReason.Error, null);
+                    _lastSerialnum++;
+                } while (_lastSerialnum < 0xffff);
+
+                // Every number up to 0xfffe is in use: all pending callbacks are failed with Error and
+                // the table restarts at 1.
+                Logger.Instance.Error(ClassName, "PushCallback", "Callback list overflow, empty list.");
+
+                foreach (MessageCallbackItem item in _messageCbList.Values)
+                {
+                    item.OverTimer.Dispose();
+                    item.Callback?.Invoke(MsgFinishReason.Error, null);
+                }
+
+                _messageCbList.Clear();
+                _lastSerialnum = 1;
+
+                var citem = new MessageCallbackItem();
+                citem.Callback = callbak;
+                citem.OverTimer = new Timer(OnSendMessageTimer, _lastSerialnum, 10 * 1000, 10 * 1000);
+                _messageCbList.Add(_lastSerialnum, citem);
+
+                return _lastSerialnum;
             }
-
-            _messageCbList.Clear();
-            _lastSerialnum = 1;
-
-            var citem = new MessageCallbackItem();
-            citem.Callback = callbak;
-            citem.OverTimer = new Timer(OnSendMessageTimer, _lastSerialnum, 10 * 1000, 10 * 1000);
-            _messageCbList.Add(_lastSerialnum, citem);
-
-            return _lastSerialnum;
         }
 
         /// <summary>
