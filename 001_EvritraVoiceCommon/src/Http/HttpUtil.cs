@@ -312,6 +312,7 @@ namespace Evritra.Voice.Common.Http
             catch (Exception ex)
             {
                 Logger.Instance.Error(TAG, "DoCUIAgentRequest", "Exception=" + ex.Message);
+                (ex as WebException)?.Response?.Close();
             }
             return (false, null);
         }

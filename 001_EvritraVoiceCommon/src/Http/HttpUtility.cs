@@ -141,6 +141,7 @@ namespace Evritra.Voice.Common.Http
             catch (Exception e)
             {
                 Logger.Instance.Error(ClassName, "StartWebRequest", "Exception: {0}", e.StackTrace);
+                (e as WebException)?.Response?.Close();
                 return null;
             }
         }
