@@ -160,9 +160,9 @@ namespace Evritra.Voice.Common
 
             if (mi != null)
             {
-                // Content is first read as a JSON token, whose ToString gives back JSON text to
+                // Content is first read as a JSON token, which is written back out as JSON text to
                 // deserialize again as the target type.
-                var v = mi.Invoke(null, new object[] { message.Content.ToString() });
+                var v = mi.Invoke(null, new object[] { JsonConvert.SerializeObject(message.Content) });
                 message.Content = v;
 
                 IContentData content = v as IContentData;

@@ -239,7 +239,7 @@ namespace MeetingAssistantService
             if (method != null)
             {
                 object[] parameters = new object[1];
-                parameters[0] = message.Content.ToString();
+                parameters[0] = JsonConvert.SerializeObject(message.Content);
                 message.Content = method.Invoke(null, parameters);
                 var contentData = message.Content as ContentData;
                 return contentData == null || contentData.UnSerializable || DeserializeIMessage(contentData);

@@ -26,6 +26,19 @@ namespace MeetingAssistant.Tests.Common
         }
 
         [Fact]
+        public void PlainTextContentIsParsedBack()
+        {
+            var message = new ClientMessage
+            {
+                Msg = "Connect",
+                Content = new ContentData { Content = "meeting notes", ContentType = typeof(string) },
+            };
+
+            Assert.True(MessageParser.ParseStringToMessage(JsonConvert.SerializeObject(message), out ClientMessage parsed));
+            Assert.Equal("meeting notes", parsed.Content.Content);
+        }
+
+        [Fact]
         public void ContentTypeOutsideTheAllowListIsRefused()
         {
             var message = new ClientMessage
