@@ -233,7 +233,15 @@ namespace Evritra.Voice.Common
             if (DateTime.Now > _tokenExpireDate)
             {
                 Logger.Instance.Info(ClassName, "OnRefreshTokenTimerTick", "Access token expired");
-                _access_token = await GetAccessToken(true);
+                try
+                {
+                    _access_token = await GetAccessToken(true);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Instance.Error(ClassName, "OnRefreshTokenTimerTick", "Failed for " + ex.Message);
+                    return;
+                }
                 if (!string.IsNullOrEmpty(_access_token))
                 {
                     if (_expiresIn > 0 && _refreshExpiresIn > 0)
