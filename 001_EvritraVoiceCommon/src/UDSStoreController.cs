@@ -231,6 +231,11 @@ namespace Evritra.Voice.Common
             byte[] byteArray = new byte[fs.Length];
             fs.Read(byteArray, 0, byteArray.Length);
             fs.Close();
+            if (string.IsNullOrEmpty(_rootFolderID) && string.IsNullOrEmpty(await GetRootId()))
+            {
+                Logger.Instance.Error(ClassName, "UploadFile", "upload " + pathName + " FAILED");
+                return null;
+            }
             // 必须进行编码，否则中文和空格、等特殊字符会造成签名错误
             string encodedFileName = System.Web.HttpUtility.UrlEncode(localFile.Name);
             Dictionary<string, Object> meta_json = new Dictionary<string, Object>
