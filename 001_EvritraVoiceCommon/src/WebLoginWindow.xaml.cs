@@ -48,15 +48,15 @@ namespace Evritra.Voice.Common
         }
 
         /// <summary>
-        /// Same parsing as the refresh window: expects "lenovoid.wust=&lt;token&gt;&amp;...", and
-        /// throws if no "&amp;" follows the value.
+        /// Same parsing as the refresh window: the value after WustFlag and "=" ends at the next
+        /// "&amp;", or at the end of the URL when none follows.
         /// </summary>
         private string GetEvritraIDWust(string url)
         {
             int startIndex = url.IndexOf(WustFlag) + WustFlag.Length + 1;
             string tmpStr = url.Substring(startIndex);
             int endIndex = tmpStr.IndexOf('&');
-            return tmpStr.Substring(0, endIndex);
+            return endIndex < 0 ? tmpStr : tmpStr.Substring(0, endIndex);
         }
 
         private void WindowLoaded(object sender, RoutedEventArgs e)

@@ -40,15 +40,15 @@ namespace Evritra.Voice.Common
         }
 
         /// <summary>
-        /// The +1 skips the "=" after the flag. The value must be followed by "&amp;", otherwise
-        /// IndexOf returns -1 and Substring throws.
+        /// The +1 skips the "=" after the flag. The value ends at the next "&amp;", or at the
+        /// end of the URL when none follows.
         /// </summary>
         private string GetEvritraIDWust(string url)
         {
             int startIndex = url.IndexOf(WustFlag) + WustFlag.Length + 1;
             string tmpStr = url.Substring(startIndex);
             int endIndex = tmpStr.IndexOf('&');
-            return tmpStr.Substring(0, endIndex);
+            return endIndex < 0 ? tmpStr : tmpStr.Substring(0, endIndex);
         }
     }
 }
