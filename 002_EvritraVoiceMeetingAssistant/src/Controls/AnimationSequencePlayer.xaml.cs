@@ -76,6 +76,10 @@ namespace Evritra.Voice.MeetingAssistant.Controls
         public AnimationSequencePlayer()
         {
             InitializeComponent();
+            _storyboard.Completed += (object sender, EventArgs e) =>
+            {
+                PlayCompleted?.Invoke();
+            };
         }
 
         /// <summary>
@@ -113,10 +117,6 @@ namespace Evritra.Voice.MeetingAssistant.Controls
                 _storyboard.Duration = _animationDuration;
                 // HoldEnd keeps the last frame on screen after the pass ends.
                 _storyboard.FillBehavior = FillBehavior.HoldEnd;
-                _storyboard.Completed += (object sender, EventArgs e) =>
-                {
-                    PlayCompleted?.Invoke();
-                };
 
                 var sa = new Int32Animation();
                 sa.Duration = _animationDuration;
@@ -126,6 +126,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
                 sa.To = _frameList.Count - 1;
                 Storyboard.SetTarget(sa, this);
                 Storyboard.SetTargetProperty(sa, new PropertyPath(CurrentFrameProperty));
+                _storyboard.Children.Clear();
                 _storyboard.Children.Add(sa);
 
                 if (repeat)
@@ -134,6 +135,10 @@ namespace Evritra.Voice.MeetingAssistant.Controls
                     // raised in repeat mode.
                     sa.RepeatBehavior = RepeatBehavior.Forever;
                     _storyboard.RepeatBehavior = RepeatBehavior.Forever;
+                }
+                else
+                {
+                    _storyboard.RepeatBehavior = new RepeatBehavior(1.0);
                 }
 
                 _storyboard.Begin();
