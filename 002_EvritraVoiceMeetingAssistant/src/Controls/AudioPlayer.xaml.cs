@@ -31,6 +31,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
             }
         }
         private bool _isSkipOnceTick = false;
+        private TimeSpan? _playEndTime;
         private DispatcherTimer _closeSpeedPopupTimer;
         public event EventHandler AudioPlayProgressChanged;
         public event EventHandler AudioPlayStarted;
@@ -155,6 +156,12 @@ namespace Evritra.Voice.MeetingAssistant.Controls
             // instance reachable while subscribed.
             AudioPlayerSpeedControl.SpeedChangeEvent-= AudioPlayerSpeedControl_SpeedChangeEvent;
             AudioPlayerSpeedControl.SpeedChangeEvent += AudioPlayerSpeedControl_SpeedChangeEvent;
+            Loaded += (s, e) =>
+            {
+                AudioPlayerSpeedControl.SpeedChangeEvent -= AudioPlayerSpeedControl_SpeedChangeEvent;
+                AudioPlayerSpeedControl.SpeedChangeEvent += AudioPlayerSpeedControl_SpeedChangeEvent;
+            };
+            Unloaded += (s, e) => AudioPlayerSpeedControl.SpeedChangeEvent -= AudioPlayerSpeedControl_SpeedChangeEvent;
         }
 
         /// <summary>
@@ -198,6 +205,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
             PlayerOpen();
             _fileReader.CurrentTime = start.Value;
             SwitchPlayStatus();
+            _playEndTime = end.Value;
             StartTimer(1);
             AudioPlayStarted?.Invoke(this, null);
         }
@@ -346,6 +354,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
 
         private void PlayTBtn_Click(object sender, RoutedEventArgs e)
         {
+            PlayerOpen();
             if (!CanPlay)
             {
                 return;
@@ -451,6 +460,11 @@ namespace Evritra.Voice.MeetingAssistant.Controls
             var total = Math.Floor(_fileReader.CurrentTime.TotalSeconds);
             UsedDurationTBK.Text = TimeSpan.FromSeconds(total).ToString(@"hh\:mm\:ss");
             bool isNotifyProgressChanged = true;
+            if (_playEndTime.HasValue && _fileReader.CurrentTime >= _playEndTime.Value)
+            {
+                _playEndTime = null;
+                SwitchPauseStatus();
+            }
             // At the end, stop, skip the progress event for this tick, and rewind to the start 500
             // ms later.
             if (_fileReader.CurrentTime >= _fileReader.TotalTime)
@@ -475,6 +489,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
         /// </summary>
         private void PlayProgressChange()
         {
+            PlayerOpen();
             if (IsPlaying)
             {
                 Stop();
@@ -507,6 +522,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
                 return;
 
             PlayerOpen();
+            _playEndTime = null;
             if (!IsPlaytoEnd())
             {
                 _waveOut.Play();
