@@ -38,6 +38,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
         }
 
         private bool _isSkipOnceTick;
+        private TimeSpan? _playEndTime;
         private DispatcherTimer _closeSpeedPopupTimer;
 
         public static readonly DependencyProperty PlayProgressProperty =
@@ -211,6 +212,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
             PlayerOpen();
             _fileReader.CurrentTime = start.Value;
             SwitchPlayStatus();
+            _playEndTime = end.Value;
             StartTimer(1);
             AudioPlayStarted?.Invoke(this, null);
         }
@@ -419,6 +421,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
             {
                 return;
             }
+            PlayerOpen();
             // While the slider sits exactly at the end, a click only rewinds to zero. A second
             // click starts playback.
             if ( PlayProgressSlider.Value == _fileReader.TotalTime.TotalMilliseconds )
@@ -520,6 +523,11 @@ namespace Evritra.Voice.MeetingAssistant.Controls
             var usedDuration = Math.Floor(_fileReader.CurrentTime.TotalSeconds);
             UsedDurationTBK.Text = TimeSpan.FromSeconds(usedDuration).ToString(@"hh\:mm\:ss");
             bool isFire = true;
+            if ( _playEndTime.HasValue && _fileReader.CurrentTime >= _playEndTime.Value )
+            {
+                _playEndTime = null;
+                SwitchPauseStatus();
+            }
             // At the end, playback stops and the progress event is not raised for this tick.
             // BackToBeginning resets the display half a second later.
             if ( _fileReader.CurrentTime >= _fileReader.TotalTime )
@@ -538,6 +546,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
 
         private void PlayProgressChange()
         {
+            PlayerOpen();
             // Stop() does not clear IsPlaying, so the check below still holds and playback resumes
             // at the new position.
             if ( IsPlaying )
@@ -566,6 +575,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
                 return;
             }
             PlayerOpen();
+            _playEndTime = null;
             if ( !IsPlaytoEnd() )
             {
                 _waveOut.Play();
@@ -681,6 +691,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
         /// <param name="e"></param>
         public void ForwardBtn_Click(object sender, RoutedEventArgs e)
         {
+            PlayerOpen();
             // Example: at 40 s the slider goes from 40000 to 25000. At 15 s or less it goes to
             // zero.
             if ( _fileReader.CurrentTime.TotalSeconds > 15 )
@@ -704,6 +715,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
         /// <param name="e"></param>
         public void FastBtn_Click(object sender, RoutedEventArgs e)
         {
+            PlayerOpen();
             //过15秒之后大于总时间
             if ( (_fileReader.CurrentTime.TotalSeconds + 15) > _fileReader.TotalTime.TotalSeconds )
             {
