@@ -68,7 +68,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
         /// <param name="e">Routed event arguments.</param>
         private void TBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            TitleContent = tBlock.Text;
+            tBlock.Text = tBox.Text;
             TitleContent = tBox.Text;
             TitleTextChanged?.Invoke(sender, e);
         }
