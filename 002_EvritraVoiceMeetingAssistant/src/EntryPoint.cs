@@ -403,12 +403,22 @@ namespace Evritra.Voice.MeetingAssistant
             try
             {
                 Process current = Process.GetCurrentProcess();
+                string currentFileName = current.MainModule.FileName;
                 foreach (Process process in Process.GetProcessesByName(current.ProcessName))
                 {
                     // An instance counts as ours only if it has the same process name and the same
-                    // executable path, compared case-insensitively. Reading MainModule of a
-                    // process the caller cannot access throws, and that lands in the catch.
-                    if (process.Id != current.Id && process.MainModule.FileName.Equals(current.MainModule.FileName, StringComparison.OrdinalIgnoreCase))
+                    // executable path, compared case-insensitively. A process whose MainModule the
+                    // caller cannot read is skipped.
+                    bool isSameInstance;
+                    try
+                    {
+                        isSameInstance = process.Id != current.Id && process.MainModule.FileName.Equals(currentFileName, StringComparison.OrdinalIgnoreCase);
+                    }
+                    catch (Exception)
+                    {
+                        continue;
+                    }
+                    if (isSameInstance)
                     {
                         Logger.Instance.Info(ClassName, "GetRunningInstance", $"Get running instance={process.Id}.");
                         return (true, process);
@@ -551,8 +561,20 @@ namespace Evritra.Voice.MeetingAssistant
             try
             {
                 Process current = Process.GetCurrentProcess();
-                // Unlike GetRunningInstance, this path comparison is case-sensitive.
-                return Process.GetProcessesByName(current.ProcessName).Where(p => p.Id != current.Id && p.MainModule.FileName == current.MainModule.FileName).ToList();
+                string currentFileName = current.MainModule.FileName;
+                // Unlike GetRunningInstance, this path comparison is case-sensitive. A process whose
+                // MainModule the caller cannot read is left out.
+                return Process.GetProcessesByName(current.ProcessName).Where(p =>
+                {
+                    try
+                    {
+                        return p.Id != current.Id && p.MainModule.FileName == currentFileName;
+                    }
+                    catch (Exception)
+                    {
+                        return false;
+                    }
+                }).ToList();
             }
             catch (Exception ex)
             {
