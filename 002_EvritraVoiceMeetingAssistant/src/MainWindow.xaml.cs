@@ -573,10 +573,10 @@ namespace Evritra.Voice.MeetingAssistant
                 _trayIcon.Icon = _notifyIcon_Icon;
                 // The NotifyIcon tooltip has a length limit, so text longer than this is replaced
                 // with the short title.
-                if (_notifyIcon_Text.Length > 64)
+                if (_notifyIcon_Text.Length > 63)
                 {
                     _notifyIcon_Text = Res.ContextMenu_Title;
-                    Logger.Instance.Info(ClassName, "ChangeTrayIcon", $"_notifyIcon_Text.Length > 64, reset _notifyIcon_Text={_notifyIcon_Text}.", new string[] { });
+                    Logger.Instance.Info(ClassName, "ChangeTrayIcon", $"_notifyIcon_Text.Length > 63, reset _notifyIcon_Text={_notifyIcon_Text}.", new string[] { });
                 }
                 _trayIcon.Text = _notifyIcon_Text;
             }
@@ -693,10 +693,10 @@ namespace Evritra.Voice.MeetingAssistant
             Logger.Instance.Info(ClassName, "ChangeTrayIconTextLeftBtn", $"GenerateNotifyIconText, _notifyIcon_Text={_notifyIcon_Text}.", new string[] { });
             if (_trayIcon != null)
             {
-                if (_notifyIcon_Text.Length > 64)
+                if (_notifyIcon_Text.Length > 63)
                 {
                     _notifyIcon_Text = Res.ContextMenu_Title;
-                    Logger.Instance.Info(ClassName, "ChangeTrayIconTextLeftBtn", $"_notifyIcon_Text.Length > 64, reset _notifyIcon_Text={_notifyIcon_Text}.", new string[] { });
+                    Logger.Instance.Info(ClassName, "ChangeTrayIconTextLeftBtn", $"_notifyIcon_Text.Length > 63, reset _notifyIcon_Text={_notifyIcon_Text}.", new string[] { });
                 }
                 _trayIcon.Text = _notifyIcon_Text;
             }
@@ -708,10 +708,10 @@ namespace Evritra.Voice.MeetingAssistant
             Logger.Instance.Info(ClassName, "ChangeTrayIconTextRightBtn", $"GenerateNotifyIconText, _notifyIcon_Text={_notifyIcon_Text}.", new string[] { });
             if (_trayIcon != null)
             {
-                if (_notifyIcon_Text.Length > 64)
+                if (_notifyIcon_Text.Length > 63)
                 {
                     _notifyIcon_Text = Res.ContextMenu_Title;
-                    Logger.Instance.Info(ClassName, "ChangeTrayIconTextRightBtn", $"_notifyIcon_Text.Length > 64, reset _notifyIcon_Text={_notifyIcon_Text}.", new string[] { });
+                    Logger.Instance.Info(ClassName, "ChangeTrayIconTextRightBtn", $"_notifyIcon_Text.Length > 63, reset _notifyIcon_Text={_notifyIcon_Text}.", new string[] { });
                 }
                 _trayIcon.Text = _notifyIcon_Text;
             }
