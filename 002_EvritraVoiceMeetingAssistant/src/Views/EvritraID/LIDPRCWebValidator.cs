@@ -126,10 +126,10 @@ namespace Evritra.Voice.MeetingAssistant.Views.EvritraID
             {
                 LoginStatus = LIDPRCWebLoginStatus.Login;
 
-                // Local id and name are the starting values; GetAccountID overwrites them only
-                // when the service returns matching elements.
+                // The id starts empty and the local name is the starting value; GetAccountID
+                // overwrites them only when the service returns matching elements.
                 EvritraID = new LIDPRCWebData();
-                EvritraID.UserID = EvritraIDManager.Instance.GetUserID();
+                EvritraID.UserID = string.Empty;
                 EvritraID.UserName = EvritraIDManager.Instance.GetUserName();
                 EvritraID.Token = token;
                 EvritraID.Wust = wust;
@@ -139,8 +139,7 @@ namespace Evritra.Voice.MeetingAssistant.Views.EvritraID
 
             _lidCookie = lidCookieManager;
 
-            // If the account lookup failed, UserID still holds the local id, so this comparison
-            // compares the local id with itself.
+            // If the account lookup failed, UserID is still empty, so this comparison fails.
             bool validateResult = ValidateEvritraID();
 
             Logger.Instance.Info(ClassName, nameof(LoginCallbackHandle),
