@@ -203,12 +203,13 @@ namespace Evritra.Voice.MeetingAssistant.Views
             {
               ViewModelManager.Instance.TranslateViewModelInstance.ResetLowBalance();
             }
-            cuiTokenChanged = true;
-            GotoFunctionBySmartKey();
           }
-          catch
+          catch (Exception ex)
           {
+            Logger.Instance.Error(ClassName, "ECUITokenChanged", "Failed for {0}", ex.Message);
           }
+          cuiTokenChanged = true;
+          GotoFunctionBySmartKey();
         });
         return;
       }
