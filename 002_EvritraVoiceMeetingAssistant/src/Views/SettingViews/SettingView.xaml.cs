@@ -57,9 +57,7 @@ namespace Evritra.Voice.MeetingAssistant.Views.SettingViews
             this.DataContext = _viewModel;
             InitUI();
             SyncSettingFile();
-            // Handlers subscribed here are removed in Unloaded but added again only in the
-            // constructor or Loaded. Once unloaded and loaded again, login-state and token changes
-            // are no longer received.
+            // Handlers subscribed here are removed in Unloaded and added again in Loaded.
             EvritraIDManager.Instance.SubscribeCallbackEvent(OnEvritraIDSwitched);
             // Remove first, then add, so the handler is never attached twice to the singleton
             // controller.
@@ -75,6 +73,11 @@ namespace Evritra.Voice.MeetingAssistant.Views.SettingViews
             // time it would otherwise add another handler to the static event.
             MeetingAssistantWindow.EEnterSubView -= MeetingAssistantWindow_EEnterSubView;
             MeetingAssistantWindow.EEnterSubView += MeetingAssistantWindow_EEnterSubView;
+            EvritraIDManager.Instance.UnSubscribeCallbackEvent(OnEvritraIDSwitched);
+            EvritraIDManager.Instance.SubscribeCallbackEvent(OnEvritraIDSwitched);
+            VoiceRecognizeController.Instance.ECUITokenChanged -= Instance_ECUITokenChanged;
+            VoiceRecognizeController.Instance.ECUITokenChanged += Instance_ECUITokenChanged;
+            UpdateUIOnEvritraIDStatus();
             SetupTimer();
         }
 
@@ -323,12 +326,16 @@ namespace Evritra.Voice.MeetingAssistant.Views.SettingViews
 
             // Do save cloud.
             // Use task to avoid dead lock of wpf UI thread.
-            string result = await CheckSettingOfSaveToCloudAsync();
-            Logger.Instance.Info(ClassName, System.Reflection.MethodBase.GetCurrentMethod().Name, $" result: {result}");
-
-            // This line is not reached if the cloud check throws. SyncSettingFile only logs the
-            // exception, so _isSyncing stays true and every later sync returns at once.
-            _isSyncing = false;
+            try
+            {
+                string result = await CheckSettingOfSaveToCloudAsync();
+                Logger.Instance.Info(ClassName, System.Reflection.MethodBase.GetCurrentMethod().Name, $" result: {result}");
+            }
+            finally
+            {
+                // Cleared even when the cloud check throws, so later syncs can still run.
+                _isSyncing = false;
+            }
         }
 
         /// <summary>
