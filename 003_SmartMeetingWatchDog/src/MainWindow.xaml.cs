@@ -267,12 +267,12 @@ namespace SmartMeetingWatchDog
                             p.StartInfo.FileName = System.IO.Path.Combine(path, "FWUpdateConsoleAPP.exe");
                             p.StartInfo.Verb = "runas";
                             p.Start();
-                            // WaitForExit is called before ReadToEnd. A tool that writes more than
-                            // the pipe buffer holds can block on its output while this thread
-                            // waits. This runs on the UI thread.
-                            p.WaitForExit();
+                            p.BeginErrorReadLine();
+                            // Both outputs are drained before WaitForExit, so the tool does not
+                            // block on a full pipe. This runs on the UI thread.
                             // 获取cmd窗口的输出信息
                             string output = p.StandardOutput.ReadToEnd();
+                            p.WaitForExit();
 
                             string path_file = System.IO.Path.Combine(path, "check_fwversion_m.txt");
                             Logger.Instance.Debug(ClassName, "TmGetFwVersion_Tick", "Write version info to " + path_file, System.Array.Empty<object>());
@@ -317,9 +317,9 @@ namespace SmartMeetingWatchDog
             if (hidHandle != IntPtr.Zero)
             {
                 Logger.Instance.Debug(ClassName, "StartListening", "StartListening...", System.Array.Empty<object>());
-                // The dictionary is cleared before enumeration so that a rescan never keeps stale
-                // handles.
-                dicDevice.Clear();
+                // Devices still open are stopped and closed before enumeration so that a rescan
+                // never keeps stale handles.
+                StopListening();
                 exitReadTask = false;
 
                 HidHelper.HcDll_Init(hidHandle);
@@ -417,7 +417,8 @@ namespace SmartMeetingWatchDog
                                                 {
                                                     continue;
                                                 }
-                                                GetVersionByCustomizedWay(dicDevice[hDevice]);
+                                                var hidDev = dicDevice[hDevice];
+                                                GetVersionByCustomizedWay(hidDev);
                                                 dicDevice[hDevice].readTask = Task.Factory.StartNew(() =>
                                                 {
                                                     Logger.Instance.Debug(ClassName, "StartListening", "Before enter listening loop", System.Array.Empty<object>());
@@ -432,18 +433,13 @@ namespace SmartMeetingWatchDog
                                                                 if (data != IntPtr.Zero)
                                                                 {
                                                                     // The read loop runs on a pool thread while the UI
-                                                                    // thread clears and refills dicDevice. A handle that
-                                                                    // is no longer in the dictionary, or whose token has
-                                                                    // been cancelled, ends this loop.
-                                                                    if (dicDevice.ContainsKey(hDevice))
+                                                                    // thread clears and refills dicDevice, so it uses the
+                                                                    // device object it was started for. A cancelled token
+                                                                    // ends this loop.
+                                                                    if (hidDev.cancelToken != null && hidDev.cancelToken.IsCancellationRequested)
                                                                     {
-                                                                        if (dicDevice[hDevice].cancelToken != null && dicDevice[hDevice].cancelToken.IsCancellationRequested)
-                                                                        {
-                                                                            break;
-                                                                        }
-                                                                    }
-                                                                    else
                                                                         break;
+                                                                    }
 
                                                                     var strKey = Marshal.PtrToStringAnsi(data);
                                                                     // The device reports each key as a decimal string.
@@ -457,16 +453,16 @@ namespace SmartMeetingWatchDog
                                                                         // For MCP01, a value that is not a key code is the
                                                                         // firmware version sent back in reply to the 0x35
                                                                         // request written by TmGetFwVersion_Tick.
-                                                                        if (dicDevice[hDevice].devType.Equals(App.ModelMCP01))
+                                                                        if (hidDev.devType.Equals(App.ModelMCP01))
                                                                         {
                                                                             Logger.Instance.Debug(ClassName, "StartListening", $"receive version: {key}", System.Array.Empty<object>());
                                                                             tmGetFwVersion?.Stop();
-                                                                            dicDevice[hDevice].fwVersion = key.ToString();
+                                                                            hidDev.fwVersion = key.ToString();
                                                                             Dictionary<string, object> dicCmd = new Dictionary<string, object>();
                                                                             // model is captured from the enumeration pass that
                                                                             // opened this handle, so the version is reported
                                                                             // under that model name.
-                                                                            dicCmd[model] = dicDevice[hDevice].fwVersion;
+                                                                            dicCmd[model] = hidDev.fwVersion;
 
                                                                             SendMsg((int)MainWindow.WATCHDOG_MSG.WATCHDOG_MSG_FW_VERSION, dicCmd);
                                                                         }
