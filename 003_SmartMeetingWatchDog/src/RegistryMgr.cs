@@ -6,7 +6,7 @@ namespace SmartMeetingWatchDog
     {
         public static string InstallPath = "";
         /// <summary>
-        /// OpenSubKey never creates the key, so a value under a missing key path is silently not
+        /// CreateSubKey creates the key when it is missing, so a value under a new key path is
         /// written.
         /// </summary>
         public static void WriteValue(RegistryKey baseKey, string keyPath, string name, object value)
@@ -14,7 +14,7 @@ namespace SmartMeetingWatchDog
             try
             {
                 //Opening the registry key  
-                using (RegistryKey key = baseKey.OpenSubKey(keyPath, true))
+                using (RegistryKey key = baseKey.CreateSubKey(keyPath))
                 {
                     if (key != null && !string.IsNullOrEmpty(name))
                     {
