@@ -99,7 +99,7 @@ namespace MeetingAssistantService
         public async Task<bool> Initial(string[] args = null)
         {
             Logger.Instance.Info(ClassName, "Initial", "Begin.", null);
-            await StartWatchdog();
+            _ = StartWatchdog();
             ServerMessageController.Instance.MessageEvent += OnClientMessage;
             ServerMessageController.Instance.MessageEventV2 += OnClientMessageV2;
             ServerMessageController.Instance.Initial();
