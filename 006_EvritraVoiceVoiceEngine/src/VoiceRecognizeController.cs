@@ -400,11 +400,11 @@ namespace Evritra.Voice.VoiceEngine
                 try
                 {
                     // Reset followed by WaitOne waits for the loop's next Set, which happens at
-                    // the start of its following pass. It returns true whether or not that pass
-                    // produced a token.
+                    // the start of its following pass. It returns true only if that pass ended
+                    // signed in.
                     _connectEventHandle.Reset();
                     if(_connectEventHandle.WaitOne(10000)) {
-                        return true;
+                        return _logonState == LogonState.Logon;
                     }
                 }
                 catch (Exception e)
