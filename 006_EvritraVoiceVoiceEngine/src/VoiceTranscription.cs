@@ -559,8 +559,12 @@ namespace Evritra.Voice.VoiceEngine
                     else if (mStatus <= TranscriptionStatus.Transcribing)
                     {
                         // Uses integer arithmetic, e.g. total 360 and 180 left gives 180*80/360+20
-                        // = 60. A server total of 0 divides by zero and ends the timer task.
-                        mProgress = ((mTotalSecond - mLeftSecond) * 80 / mTotalSecond) + 20;
+                        // = 60. A server total of 0 skips the calculation for that tick.
+                        var totalSecond = mTotalSecond;
+                        if (totalSecond > 0)
+                        {
+                            mProgress = ((totalSecond - mLeftSecond) * 80 / totalSecond) + 20;
+                        }
                         if (mProgress > 99)
                         {
                             mProgress = 99;
