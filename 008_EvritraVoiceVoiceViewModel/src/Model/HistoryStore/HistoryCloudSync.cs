@@ -95,48 +95,55 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
                 while (true)
                 {
                     Logger.Instance.Info(ClassName, "HistoryCloudSync", "Start");
-                    // Syncing stays idle until SetUserinfo has supplied both paths.
-                    if ( (!string.IsNullOrEmpty(mUserFolder)) && (!string.IsNullOrEmpty(mNotesPath)) ) 
+                    try
                     {
-                        // bool.Parse throws on a missing or non-boolean setting. That throw is
-                        // outside the try below, so it ends the loop task.
-                        if (bool.Parse(MeetingAssistantSetting.Instance.ReadSetting(MeetingAssistantSetting.SettingItem.CloudSwitch)))
+                        // Syncing stays idle until SetUserinfo has supplied both paths.
+                        if ( (!string.IsNullOrEmpty(mUserFolder)) && (!string.IsNullOrEmpty(mNotesPath)) ) 
                         {
-                            Logger.Instance.Info(ClassName, "HistoryCloudSync", "Check UDS auth");
-                            if ((!UDSAuth.Instance.IsAuthed) &&
-                                UDSAuth.Instance.AuthorizeAsync(EvritraIDManager.Instance.GetToken(), EvritraIDManager.Instance.GetRealm()).Result )
+                            // bool.Parse throws on a missing or non-boolean setting. That throw is
+                            // caught by the outer try, so the loop keeps running.
+                            if (bool.Parse(MeetingAssistantSetting.Instance.ReadSetting(MeetingAssistantSetting.SettingItem.CloudSwitch)))
                             {
-                                // Called only after a fresh authorization, and its result is not
-                                // used.
-                                string rootId = UDSStoreController.Instance.GetRootId().Result;
-                            }
-                            if (UDSAuth.Instance.IsAuthed)
-                            {
-                                try
+                                Logger.Instance.Info(ClassName, "HistoryCloudSync", "Check UDS auth");
+                                if ((!UDSAuth.Instance.IsAuthed) &&
+                                    UDSAuth.Instance.AuthorizeAsync(EvritraIDManager.Instance.GetToken(), EvritraIDManager.Instance.GetRealm()).Result )
                                 {
-                                    Logger.Instance.Info(ClassName, "HistoryCloudSync", "Start SyncOneTimeAsync");
-                                    LudpWapper.Instance.RecordsStartSync();
-                                    // .Result blocks this background thread until the pass
-                                    // finishes, which keeps passes from overlapping.
-                                    if (SyncOneTimeAsync().Result)
-                                    {
-                                        Logger.Instance.Info(ClassName, "HistoryCloudSync", "SyncOneTimeAsync successful");
-                                        mSyncedCB?.Invoke();
-                                    }
-                                    else 
-                                    {
-                                        Logger.Instance.Info(ClassName, "HistoryCloudSync", "SyncOneTimeAsync failed");
-                                    }
-                                    // Skipped when the pass throws, since the exception jumps
-                                    // straight to the catch.
-                                    LudpWapper.Instance.RecordsEndSync();
+                                    // Called only after a fresh authorization, and its result is not
+                                    // used.
+                                    string rootId = UDSStoreController.Instance.GetRootId().Result;
                                 }
-                                catch (Exception e)
+                                if (UDSAuth.Instance.IsAuthed)
                                 {
-                                    Logger.Instance.Error(ClassName, "HistoryCloudSync", e.Message);
+                                    try
+                                    {
+                                        Logger.Instance.Info(ClassName, "HistoryCloudSync", "Start SyncOneTimeAsync");
+                                        LudpWapper.Instance.RecordsStartSync();
+                                        // .Result blocks this background thread until the pass
+                                        // finishes, which keeps passes from overlapping.
+                                        if (SyncOneTimeAsync().Result)
+                                        {
+                                            Logger.Instance.Info(ClassName, "HistoryCloudSync", "SyncOneTimeAsync successful");
+                                            mSyncedCB?.Invoke();
+                                        }
+                                        else 
+                                        {
+                                            Logger.Instance.Info(ClassName, "HistoryCloudSync", "SyncOneTimeAsync failed");
+                                        }
+                                        // Skipped when the pass throws, since the exception jumps
+                                        // straight to the catch.
+                                        LudpWapper.Instance.RecordsEndSync();
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        Logger.Instance.Error(ClassName, "HistoryCloudSync", e.Message);
+                                    }
                                 }
                             }
                         }
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.Instance.Error(ClassName, "HistoryCloudSync", e.Message);
                     }
                     // 300000 ms is five minutes between passes, including after failures.
                     Thread.Sleep(300000);
@@ -415,7 +422,12 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
                     return false;
                 }
                 string str = ReadCloudFile(info.resourceId);
-                // A failed read gives null, and WriteAllText with null writes an empty file.
+                // A failed read gives null, and the local file is then left as it is.
+                if (str == null)
+                {
+                    Logger.Instance.Error(ClassName, "DownloadCloudFile", "Read cloud file failed");
+                    return false;
+                }
                 File.WriteAllText(fileName, str);
                 return true;
             }
@@ -584,8 +596,14 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
                         }
                         else if (result < 0)
                         {
-                            DownloadCloudFile(GetTextFileName(item.itemID));
-                            txtModified = cloudItem.txtModified;
+                            if (DownloadCloudFile(GetTextFileName(item.itemID)))
+                            {
+                                txtModified = cloudItem.txtModified;
+                            }
+                            else
+                            {
+                                cloudItem.txtModified = txtModified;
+                            }
                         }
                     }
                     // Local wins ties here, and the cloud pass uses a strict > for the same pair,
