@@ -97,6 +97,15 @@ namespace MeetingAssistant.Tests.HistoryStore
             Assert.Equal(HistoryErrorCode.MeetingIsRecording, mManager.MeetingDelete(ongoing));
             Assert.Equal("项目B", folderB.Name);
             Assert.Contains(ongoing, mManager.GetHistory());
+
+            // A folder holding the ongoing meeting behind a finished one is refused before any
+            // of its meetings lose their files.
+            var folderA = mManager.GetHistory(MeetingType.Folder).Single(f => f.Name == "项目A");
+            mManager.Move(ongoing, "项目A");
+            mManager.Move(first, "项目A");
+            Assert.Equal(HistoryErrorCode.MeetingIsRecording, mManager.FolderDelete(folderA));
+            Assert.True(mManager.ExistAudioFile(first));
+            Assert.Equal(new[] { first, ongoing }, folderA.SubItems);
         }
 
         [Fact]

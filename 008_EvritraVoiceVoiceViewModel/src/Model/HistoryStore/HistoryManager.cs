@@ -281,12 +281,13 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
                         MoveDirectory(mRootPath, dest);
                     }
 
-                    // mRootPath changes only when the move succeeds. Any exception is swallowed,
-                    // so the old root stays in use and nothing reports the failure.
+                    // mRootPath changes only when the move succeeds. Any exception is logged,
+                    // and the old root stays in use.
                     mRootPath = dest;
                 }
-                catch
+                catch (Exception e)
                 {
+                    Logger.Instance.Error(ClassName, "ChangeRootFolder", e.Message);
                 }
             }
         }
@@ -797,14 +798,14 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
             }
 
             Logger.Instance.Info(ClassName, "FolderDelete", "Item:" + deleteItem.Name);
+            if (deleteItem.SubItems.Exists(i => HistoryListUtility.IsOngoingItem(i)))
+            {
+                return HistoryErrorCode.MeetingIsRecording;
+            }
+
             // 需要删除子item相关文件
             foreach (var subitem in deleteItem.SubItems)
             {
-                if (HistoryListUtility.IsOngoingItem(subitem))
-                {
-                    return HistoryErrorCode.MeetingIsRecording;
-                }
-
                 RemoveMeetingFiles(subitem);
                 AddToTrashList(subitem.ItemID);
             }
@@ -885,8 +886,10 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
                     File.Move(GetTempWavPathName(recordItem), GetWavPathName(recordItem));
                 }
             }
-            catch
+            catch (Exception e)
             {
+                Logger.Instance.Error(ClassName, "StopRecording", e.Message);
+                return HistoryErrorCode.Failed;
             }
 
             recordItem.ModifyTime = DateTime.Now;
@@ -922,6 +925,7 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
             // Read before the temp file is moved or deleted; afterwards the size estimate would
             // return zero.
             recordItem.Duration = GetFileDurationFromTempWav(recordItem);
+            bool audioSaved = true;
             try
             {
                 if (saveAudio)
@@ -936,8 +940,10 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
                     File.Delete(GetTempWavPathName(recordItem));
                 }
             }
-            catch
+            catch (Exception e)
             {
+                Logger.Instance.Error(ClassName, "StopTranscription", e.Message);
+                audioSaved = !saveAudio;
             }
 
             // Reported after the audio has been handled, using the estimated duration.
@@ -950,7 +956,7 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
             recordItem.ModifyTime = DateTime.Now;
             recordItem.TxtModifyTime = DateTime.Now;
             WriteToJson(recordItem.Type);
-            return HistoryErrorCode.Success;
+            return audioSaved ? HistoryErrorCode.Success : HistoryErrorCode.Failed;
         }
 
         /// <summary>
@@ -1113,6 +1119,7 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
             // Must run before the temp audio is moved or deleted, since the estimate reads the
             // temp file's size.
             recordItem.Duration = GetFileDurationFromTempWav(recordItem);
+            bool audioSaved = true;
             try
             {
                 if (saveAudio)
@@ -1127,8 +1134,10 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
                     File.Delete(GetTempWavPathName(recordItem));
                 }
             }
-            catch
+            catch (Exception e)
             {
+                Logger.Instance.Error(ClassName, "StopTranslation", e.Message);
+                audioSaved = !saveAudio;
             }
 
             // 转写信息文件记录
@@ -1141,7 +1150,7 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
             WriteToJson(recordItem.Type);
             LudpWapper.Instance.MeetingEndTranslating(recordItem.Duration);
             Logger.Instance.Info(ClassName, "StopTranslation", "Success");
-            return HistoryErrorCode.Success;
+            return audioSaved ? HistoryErrorCode.Success : HistoryErrorCode.Failed;
         }
 
         /// <summary>
