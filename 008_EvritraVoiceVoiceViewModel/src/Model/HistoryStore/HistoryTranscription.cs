@@ -24,7 +24,17 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore {
         /// moves to index 0, so the most recent language is first.
         /// </summary>
         public void AddTranscription(string pathName, string language, List<TranscriptionProperty> listProperty) {
-            var jsonObject = GetJsonObject(pathName);
+            Transcription jsonObject = null;
+            try {
+                if (File.Exists(pathName)) {
+                    jsonObject = JsonConvert.DeserializeObject<Transcription>(File.ReadAllText(pathName));
+                }
+            } catch (JsonException ex) {
+                Logger.Instance.Error(ClassName, "AddTranscription", "Failed for {0}", ex.Message);
+            } catch (Exception ex) {
+                Logger.Instance.Error(ClassName, "AddTranscription", "Failed for {0}", ex.Message);
+                return;
+            }
             if (jsonObject == null) {
                 jsonObject = new Transcription {
                     type = "transcription",
