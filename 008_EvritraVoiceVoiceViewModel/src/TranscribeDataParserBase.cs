@@ -137,11 +137,20 @@ namespace Evritra.Voice.VoiceViewModel
                 // The delay has a floor of 10000 ms, so AutoHideTime 3000 still waits 10 s while
                 // 20000 waits 20 s.
                 int time = (notification.AutoHideTime < 10000) ? 10000 : notification.AutoHideTime;
+                if (_autoHideNotificationTimer != null)
+                {
+                    _autoHideNotificationTimer.Stop();
+                    _autoHideNotificationTimer.Dispose();
+                }
                 _autoHideNotificationTimer = new Timer(time);
                 // The handler runs on a thread pool thread, not the UI thread, so StartPrivate and
                 // the property setters here are called off the dispatcher.
                 _autoHideNotificationTimer.Elapsed += (s, e) =>
                 {
+                    if (!ReferenceEquals(s, _autoHideNotificationTimer))
+                    {
+                        return;
+                    }
                     if (notification.AutoRestart)
                     {
                         if (!IsVsiAuthorized)
