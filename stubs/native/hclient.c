@@ -1,5 +1,5 @@
 /* Stand-in for hclient.dll, the HID library of the smart key and meeting devices, called through
- * 003_SmartMeetingWatchDog/src/HidHelper.cs. Built by build.sh as libhclient.so. There is no HID
+ * SmartMeetingWatchDog/src/HidHelper.cs. Built by build.sh as libhclient.so. There is no HID
  * here: the devices are the lines of the text file named by the HCLIENT_DEVICES environment
  * variable, read again by every HcDll_Init and HcDll_ReadDevice:
  *   device <VID> <PID> <UsagePage> [<serial> [<product name>]]   e.g. device 0x17EF 0xA03B 0xFF00 SN01 Key

@@ -1,5 +1,5 @@
 /* Stand-in for ludp.dll, the program's usage-telemetry library, called through
- * 001_EvritraVoiceCommon/src/LUDP/NativeMethods.cs (LudpWapper). Built by build.sh as libludp.so.
+ * Evritra.Voice.Common/src/LUDP/NativeMethods.cs (LudpWapper). Built by build.sh as libludp.so.
  * Written from the callers' side, only the entry points the program calls: initialize2 takes the
  * LUDP_CONFIG and creates its cache folder, trackEvent2 appends each event it is given to
  * <CacheDir>/events.jsonl (one JSON object a line), getDeviceID answers this machine's id, kept in

@@ -1,6 +1,6 @@
 /* Stand-in for NativeModel.dll, the program's native audio module (microphone and speaker-loopback
  * capture, the two-channel WAV recording, a few process helpers), called through
- * 001_EvritraVoiceCommon/src/NativeModel/NativeMethods.cs (NativeModelWrapper). Built by build.sh
+ * Evritra.Voice.Common/src/NativeModel/NativeMethods.cs (NativeModelWrapper). Built by build.sh
  * as libNativeModel.so. There are no audio devices here: capture plays the 16-bit PCM WAV file named
  * by the NATIVEMODEL_WAV environment variable, in real time, as both devices (left channel, or the
  * only one, is the microphone; right channel, or the same one, is the speaker), resampled to
