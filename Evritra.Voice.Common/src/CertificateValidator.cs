@@ -201,7 +201,6 @@ namespace Evritra.Voice.Common
         /// <summary>
         /// This function is mainly used for user to select 3rd/local customer terms data for sending and transcribing.
         /// We need to sign on the .DAT file after being updated by 3rd party, and main module need to verify .DAT data trust status by CertValidation dll.
-        /// More details, please check GTB-6829 @Product team.
         /// </summary>
         /// <param name="xmlContent"></param>
         /// <returns></returns>

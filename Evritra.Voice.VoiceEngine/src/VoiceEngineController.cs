@@ -117,7 +117,6 @@ namespace Evritra.Voice.VoiceEngine
                 ClientConfigManager.Instance.Write("product", "version", currversion);
             }
 
-            // modified for PCWN11-18408 start
             if (this.IsEnabled)
             {
                 this.TryToStartVSIEngine();
@@ -126,7 +125,6 @@ namespace Evritra.Voice.VoiceEngine
             {
                 this.SetVSIEngineSignal(0);
             }
-            // modified for PCWN11-18408 end
 
             Logger.Instance.Info(ClassName, "Initial", "End.");
             return true;
@@ -142,9 +140,7 @@ namespace Evritra.Voice.VoiceEngine
             // the task exits instead of continuing to initialise.
             this._checkNetEvent.Set();
             this.ResetAllVSIEngineSignal();
-            // CHN begin add for SCAI translation.
             VoiceRecognizeController.Instance.Unintial();
-            // CHN end add for SCAI translation.
             Logger.Instance.Info(ClassName, "Unintial", "end");
         }
 
@@ -158,10 +154,8 @@ namespace Evritra.Voice.VoiceEngine
             switch (reason)
             {
                 case SessionChangeReason.SessionUnlock:
-                    // modified for PCWN11-18408 start
                     var vsiAvailable = await VoiceRecognizeController.Instance.IsVsiAvailable(true);
                     Logger.Instance.Info(ClassName, "OnSessionChange", $"ActivateClient on SessionUnlock, VSI available={vsiAvailable}");
-                    // modified for PCWN11-18408 end
                     break;
                 case SessionChangeReason.ConsoleDisconnect:
                     break;
