@@ -1156,8 +1156,7 @@ namespace Evritra.Voice.MeetingAssistant.Views
 
     private static IntPtr WindowProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
     {
-      // WM_COPYDATA
-      if (msg == 74)
+      if (msg == NativeHelper.WM_COPYDATA)
       {
         string message = NativeHelper.PraseMessage(lParam);
         Logger.Instance.Info(ClassName, "WindowProc", "Receive WM_COPYDATA={0}", message);
