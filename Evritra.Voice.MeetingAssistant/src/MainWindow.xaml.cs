@@ -972,7 +972,7 @@ namespace Evritra.Voice.MeetingAssistant
                     // The low word of wParam is the new X DPI, and dividing by 96 turns it into a
                     // scale factor. For example, 144 / 96 gives 1.5, and 96 gives 1.0.
                     var iDpiRet = (wParam.ToInt32() & 0xffff) / 96.0f;
-                    LVMVMM.Instance.OnDPIChanged((float)iDpiRet);
+                    LVMVMM.Instance.OnDPIChanged(iDpiRet);
                     break;
                 case NativeHelper.WM_HOTKEY:
                     LVC.Logger.Instance.Info(ClassName, "WindowProc", "Receive Hotkey={0}", wParam.ToInt32());

@@ -113,7 +113,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
             Application.Current.Dispatcher.InvokeAsync(() =>
             {
                 smartkeyPopup.AllowsTransparency = true;
-                smartkeyPopup.PlacementTarget = (UIElement)this;
+                smartkeyPopup.PlacementTarget = this;
                 smartkeyPopup.HorizontalOffset = -90;
                 smartkeyPopup.VerticalOffset = 97;
                 smartkeyPopup.Placement = PlacementMode.Left;

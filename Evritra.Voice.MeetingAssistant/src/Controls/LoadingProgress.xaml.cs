@@ -21,7 +21,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
         // Using a DependencyProperty as the backing store for SideLength. This enables animation, styling, binding, etc...
         public static readonly DependencyProperty SideLengthProperty =
             DependencyProperty.Register("SideLength", typeof(Double), typeof(LoadingProgress),
-            new FrameworkPropertyMetadata((Double)0.0,
+            new FrameworkPropertyMetadata(0.0,
                 new PropertyChangedCallback(OnSideLengthChanged)));
 
         public double SideLength
@@ -78,7 +78,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
 
         public static readonly DependencyProperty IsHideTextProperty =
           DependencyProperty.Register("IsHideText", typeof(bool), typeof(LoadingProgress),
-          new FrameworkPropertyMetadata((bool)false,
+          new FrameworkPropertyMetadata(false,
               new PropertyChangedCallback(OnIsHideTextChanged)));
 
         public bool IsHideText
@@ -102,7 +102,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
 
         public static readonly DependencyProperty RingWithProperty =
             DependencyProperty.Register("RingWith", typeof(Double), typeof(LoadingProgress),
-            new FrameworkPropertyMetadata((Double)0.0,
+            new FrameworkPropertyMetadata(0.0,
                 new PropertyChangedCallback(OnRingWithPropertyChanged)));
 
         public double RingWith
@@ -126,7 +126,7 @@ namespace Evritra.Voice.MeetingAssistant.Controls
 
         public static readonly DependencyProperty IsLoadingProperty =
             DependencyProperty.Register("IsLoading", typeof(Boolean), typeof(LoadingProgress),
-            new FrameworkPropertyMetadata((Boolean)false,
+            new FrameworkPropertyMetadata(false,
                 new PropertyChangedCallback(OnIsLoadingPropertyChanged)));
 
         public Boolean IsLoading

@@ -72,7 +72,7 @@ namespace Evritra.Voice.Notification
                 if (!wait)
                 {
                     toast.Show();
-                    return (bool?)null;
+                    return null;
                 }
                 toast.ShowDialog();
                 return toast.Action == "yes" ? true : toast.Action == "no" ? false : (bool?)null;

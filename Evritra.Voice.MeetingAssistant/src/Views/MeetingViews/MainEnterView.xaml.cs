@@ -135,18 +135,18 @@ namespace Evritra.Voice.MeetingAssistant.Views.MeetingViews
 
         private void TranscribeLangCmb_SelectionChanged( object sender, SelectionChangedEventArgs e )
         {
-            _viewModel.LanguageConfig.SaveSpecificConfig("Translator", "Transfer_SourceLanguage", ((TranscribeLanguageConfig)_viewModel.LanguageConfig).CurrentTranscribeLanguage?.ID);
+            _viewModel.LanguageConfig.SaveSpecificConfig("Translator", "Transfer_SourceLanguage", _viewModel.LanguageConfig.CurrentTranscribeLanguage?.ID);
         }
 
         private void TranslateSourceLangCmb_SelectionChanged( object sender, SelectionChangedEventArgs e )
         {
-            _viewModel.LanguageConfig.SaveSpecificConfig( "Translator", "FromLanguage", ((TranscribeLanguageConfig)_viewModel.LanguageConfig).CurrentSourceLanguage?.ID );
+            _viewModel.LanguageConfig.SaveSpecificConfig( "Translator", "FromLanguage", _viewModel.LanguageConfig.CurrentSourceLanguage?.ID );
 
         }
 
         private void TranslateTargetLangCmb_SelectionChanged( object sender, SelectionChangedEventArgs e )
         {
-            _viewModel.LanguageConfig.SaveSpecificConfig( "Translator", "ToLanguage", ((TranscribeLanguageConfig)_viewModel.LanguageConfig).CurrentTargetLanguage?.ID );
+            _viewModel.LanguageConfig.SaveSpecificConfig( "Translator", "ToLanguage", _viewModel.LanguageConfig.CurrentTargetLanguage?.ID );
         }
 
         private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -96,9 +96,9 @@ namespace Evritra.Voice.MeetingAssistant.Views.MeetingViews
                 double currEnergy = obj + minEnergy;
                 if (obj == 0 || currEnergy >= 6)
                 {
-                    if (currEnergy > (float)maxEnergy)
+                    if (currEnergy > maxEnergy)
                     {
-                        currEnergy = (float)maxEnergy + r.Next(0, 10);
+                        currEnergy = maxEnergy + r.Next(0, 10);
                     }
                     _viewModel.VoiceLineList[energyNum - 1].Y1 = (currEnergy / 3) * (-1);
                     _viewModel.VoiceLineList[energyNum - 1].Y2 = currEnergy / 3;

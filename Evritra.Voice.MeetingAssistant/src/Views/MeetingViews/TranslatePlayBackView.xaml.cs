@@ -59,7 +59,7 @@ namespace Evritra.Voice.MeetingAssistant.Views.MeetingViews
         {
             Logger.Instance.Info(ClassName, "TranslatePlayBackView Initial");
             InitializeComponent();
-            _viewModel = (ViewModelManager.Instance.TranslatePalyBackViewModelInstance) as HistoryEditViewModel;
+            _viewModel = ViewModelManager.Instance.TranslatePalyBackViewModelInstance;
 
 
             // Removing before adding keeps this instance registered at most once on the shared
@@ -415,7 +415,7 @@ namespace Evritra.Voice.MeetingAssistant.Views.MeetingViews
                         // location is updated.
                         Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            LoadHistory(_viewModel.currentHistory, ((TranscribeLanguageConfig)_viewModel.LanguageConfig).CurrentTranscribeLanguage.ID);
+                            LoadHistory(_viewModel.currentHistory, _viewModel.LanguageConfig.CurrentTranscribeLanguage.ID);
                         }));
 
                     }
@@ -468,7 +468,7 @@ namespace Evritra.Voice.MeetingAssistant.Views.MeetingViews
 
             string[] existFiles = HistoryManager.Instance.ExistTranscriptionList(_viewModel.currentHistory);
             //If exists, ask whether to transcribe again, overwrite it
-            if (existFiles != null && existFiles.Contains(((TranscribeLanguageConfig)_viewModel.LanguageConfig).CurrentTranscribeLanguage.ID) && ViewModelManager.Instance.ShowMessageDialogEvent != null)
+            if (existFiles != null && existFiles.Contains(_viewModel.LanguageConfig.CurrentTranscribeLanguage.ID) && ViewModelManager.Instance.ShowMessageDialogEvent != null)
             {
                 var args = new ChangeViewEventArgs
                 {
@@ -525,7 +525,7 @@ namespace Evritra.Voice.MeetingAssistant.Views.MeetingViews
                         // The status handler is set before the transcription starts, so it is in
                         // place for the first status reported.
                         HistoryManager.Instance.SetTranscriptionStatusHandler(TranscriptionCb);
-                        HistoryManager.Instance.OfflineTranscription(_viewModel.currentHistory, ((TranscribeLanguageConfig)_viewModel.LanguageConfig).CurrentTranscribeLanguage.ID);
+                        HistoryManager.Instance.OfflineTranscription(_viewModel.currentHistory, _viewModel.LanguageConfig.CurrentTranscribeLanguage.ID);
                      
                     }
                     else
@@ -1315,7 +1315,7 @@ namespace Evritra.Voice.MeetingAssistant.Views.MeetingViews
                 {
                     comboBox.SelectedIndex = 0;
                 }
-                foreach (var item in ((TranscribeLanguageConfig)ViewModelManager.Instance.TranslateViewModelInstance.ConfigInstance).SupportedSourceLanguages)
+                foreach (var item in ViewModelManager.Instance.TranslateViewModelInstance.ConfigInstance.SupportedSourceLanguages)
                 {
                     // The display name is mapped back to a language ID; every supported language
                     // with that name triggers a reload.
