@@ -384,8 +384,7 @@ namespace Evritra.Voice.Common
             // Auto-redirect is off so the callers can read each 3xx Location and Set-Cookie
             // themselves.
             httpRequest.HttpWebRequest.AllowAutoRedirect = false;
-            var result = await httpRequest.GetRequestAsync();
-            return result;
+            return await httpRequest.GetRequestAsync();
         }
 
 

@@ -802,8 +802,7 @@ namespace Evritra.Voice.VoiceViewModel
                 return showThisTime;
             }
 
-            bool retValue = true;
-            return retValue;
+            return true;
         }
 
         public void QueryAppSettings()

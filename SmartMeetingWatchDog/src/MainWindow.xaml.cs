@@ -600,8 +600,7 @@ namespace SmartMeetingWatchDog
 
         static IntPtr GetSmartMeetingMsgWnd()
         {
-            IntPtr wnd = NativeHelpers.FindWindow(null, "875b79f4-89e7-448e-85ab-0d02464f15e0");
-            return wnd;
+            return NativeHelpers.FindWindow(null, "875b79f4-89e7-448e-85ab-0d02464f15e0");
         }
 
         void SendMsg(int msg, Dictionary<string, object> dicCmd)

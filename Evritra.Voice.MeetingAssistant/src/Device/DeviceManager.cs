@@ -86,8 +86,7 @@ namespace Evritra.Voice.MeetingAssistant.Device
         }
         private EvritraMeetingDevices.DeviceInterface GetDeviceInstance()
         {
-            var device = ConcretDevice.Instance;
-            return device;
+            return ConcretDevice.Instance;
         }
   
         /// <summary>

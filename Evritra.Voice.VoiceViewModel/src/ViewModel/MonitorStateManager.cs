@@ -20,16 +20,14 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
         {
             get
             {
-                double width = System.Windows.Forms.SystemInformation.WorkingArea.Width;
-                return width;
+                return System.Windows.Forms.SystemInformation.WorkingArea.Width;
             }
         }
         public double WorkingAreaHeight
         {
             get
             {
-                double height = System.Windows.Forms.SystemInformation.WorkingArea.Height;
-                return height;
+                return System.Windows.Forms.SystemInformation.WorkingArea.Height;
             }
         }
 
