@@ -407,18 +407,8 @@ namespace Evritra.Voice.MeetingAssistant
                 foreach (Process process in Process.GetProcessesByName(current.ProcessName))
                 {
                     // An instance counts as ours only if it has the same process name and the same
-                    // executable path, compared case-insensitively. A process whose MainModule the
-                    // caller cannot read is skipped.
-                    bool isSameInstance;
-                    try
-                    {
-                        isSameInstance = process.Id != current.Id && process.MainModule.FileName.Equals(currentFileName, StringComparison.OrdinalIgnoreCase);
-                    }
-                    catch (Exception)
-                    {
-                        continue;
-                    }
-                    if (isSameInstance)
+                    // executable path, compared case-insensitively.
+                    if (IsOtherInstance(process, current, currentFileName, StringComparison.OrdinalIgnoreCase))
                     {
                         Logger.Instance.Info(ClassName, "GetRunningInstance", $"Get running instance={process.Id}.");
                         return (true, process);
@@ -562,19 +552,8 @@ namespace Evritra.Voice.MeetingAssistant
             {
                 Process current = Process.GetCurrentProcess();
                 string currentFileName = current.MainModule.FileName;
-                // Unlike GetRunningInstance, this path comparison is case-sensitive. A process whose
-                // MainModule the caller cannot read is left out.
-                return Process.GetProcessesByName(current.ProcessName).Where(p =>
-                {
-                    try
-                    {
-                        return p.Id != current.Id && p.MainModule.FileName == currentFileName;
-                    }
-                    catch (Exception)
-                    {
-                        return false;
-                    }
-                }).ToList();
+                // Unlike GetRunningInstance, this path comparison is case-sensitive.
+                return Process.GetProcessesByName(current.ProcessName).Where(p => IsOtherInstance(p, current, currentFileName, StringComparison.Ordinal)).ToList();
             }
             catch (Exception ex)
             {
@@ -583,6 +562,22 @@ namespace Evritra.Voice.MeetingAssistant
                 Logger.Instance.Error("App.cs", "GetRunningInstances", $"Failed for {ex.Message}");
             }
             return new List<Process>();
+        }
+
+        /// <summary>
+        /// A process other than the current one, running the same executable. A process whose
+        /// MainModule the caller cannot read, such as one in another user's session, does not count.
+        /// </summary>
+        private static bool IsOtherInstance(Process process, Process current, string currentFileName, StringComparison comparison)
+        {
+            try
+            {
+                return process.Id != current.Id && process.MainModule.FileName.Equals(currentFileName, comparison);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 }
