@@ -176,6 +176,30 @@ namespace MeetingAssistant.Tests.HistoryStore
             Assert.Equal(2, mManager.GetTranscription(reloaded.Single(i => i.ItemID == transcription.ItemID), null).Count);
         }
 
+        [Fact]
+        public void ReloadOnAnotherThreadNeverBreaksOrHalfFillsTheListBeingRead()
+        {
+            for (int i = 0; i < 200; i++)
+            {
+                mManager.CreateFolder("项目" + i);
+            }
+            var counts = new HashSet<int>();
+            var reload = System.Threading.Tasks.Task.Run(() =>
+            {
+                for (int i = 0; i < 10; i++)
+                {
+                    Load();
+                }
+            });
+            while (!reload.IsCompleted)
+            {
+                counts.Add(mManager.GetHistory().Count);
+            }
+
+            reload.Wait();
+            Assert.Subset(new HashSet<int> { 0, 200 }, counts);
+        }
+
         private static string Describe(List<HistoryProperty> list) => string.Join(";", list.OrderBy(i => i.ItemID).Select(i =>
             $"{i.Type}|{i.Name}|{i.ItemID}|{HistoryListUtility.DateTimeToString(i.CreateTime)}|{i.Duration}"
             + (i.SubItems == null ? "" : "[" + Describe(i.SubItems) + "]")));

@@ -206,7 +206,8 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
                 }
 
                 // 缓存清理
-                mHistoryList.Clear();
+                // A new list, so a thread still reading the old one does not see it cleared.
+                mHistoryList = new List<HistoryProperty>();
                 Logger.Instance.Info(ClassName, "Init", $"RootPath:{mRootPath}");
                 try
                 {
@@ -1462,18 +1463,19 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
                 }
             }
 
-            // The trash list is cleared too, because the notes file reload below rebuilds it along
-            // with the history.
-            mHistoryList.Clear();
-            mTrashList.Clear();
+            // The history and the trash are read into new lists, which replace the old ones only
+            // once they are complete, so a thread reading the old list never sees it cleared or
+            // half read.
+            var historyList = new List<HistoryProperty>();
+            var trashList = new List<TrashProperty>();
 
             lock (mFileMoveLock)
             {
                 // Notes (folders, transcriptions, translations and trash) and recordings live in
                 // two separate files. Both are merged into the same list under the file lock, so
                 // they are never read while WriteToJson or a file move is running.
-                HistoryNotes.Instance.ReadToList(mRootPath + NOTES_FILE, mHistoryList, mTrashList, false);
-                HistoryNotes.Instance.ReadToList(mRootPath + RECORDING_FILE, mHistoryList, null, true);
+                HistoryNotes.Instance.ReadToList(mRootPath + NOTES_FILE, historyList, trashList, false);
+                HistoryNotes.Instance.ReadToList(mRootPath + RECORDING_FILE, historyList, null, true);
             }
 
             // 还原正在进行的会议记录
@@ -1482,20 +1484,23 @@ namespace Evritra.Voice.VoiceViewModel.Model.HistoryStore
                 HistoryProperty prevFolder = null;
                 if (!string.IsNullOrEmpty(backupOngoingTopFolderId))
                 {
-                    prevFolder = HistoryListUtility.FindFolderByID(mHistoryList, backupOngoingTopFolderId);
+                    prevFolder = HistoryListUtility.FindFolderByID(historyList, backupOngoingTopFolderId);
                 }
 
                 // When the saved folder no longer exists after the reload, the ongoing item is put
                 // back at the top level so it does not disappear from the list.
                 if (prevFolder == null)
                 {
-                    mHistoryList.Add(HistoryListUtility.OnGoingItem);
+                    historyList.Add(HistoryListUtility.OnGoingItem);
                 }
                 else
                 {
                     prevFolder.SubItems.Add(HistoryListUtility.OnGoingItem);
                 }
             }
+
+            mHistoryList = historyList;
+            mTrashList = trashList;
 
             Logger.Instance.Info(ClassName, "LoadPorpertyFromJson",
                 string.Format("Load count = {0}", mHistoryList.Count));
