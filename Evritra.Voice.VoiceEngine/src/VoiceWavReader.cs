@@ -1,6 +1,7 @@
 using Evritra.Voice.Common;
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 namespace Evritra.Voice.VoiceEngine
 {
@@ -11,7 +12,7 @@ namespace Evritra.Voice.VoiceEngine
     public static class VoiceWavReader
     {
         /// <summary>
-        /// Static header buffers make concurrent splits share and corrupt each other's state.
+        /// The header buffers are static and shared, so WavFileSplit lets one split run at a time.
         /// </summary>
         static byte[] riff = new byte[4];
         static byte[] fileSize = new byte[4];
@@ -29,17 +30,17 @@ namespace Evritra.Voice.VoiceEngine
         static byte[] datasize = new byte[4];
         static byte[] data = new byte[4];
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static bool WavFileSplit(string pathName, string name1, string name2)
         {
             try
             {
+                // CreateNew throws if an output already exists; the caller skips this only when
+                // both outputs exist. Both outputs are closed when the split ends or fails.
                 using (var field = new FileStream(pathName, FileMode.Open, FileAccess.Read))
+                using (var local = new FileStream(name1, FileMode.CreateNew, FileAccess.Write))
+                using (var remote = new FileStream(name2, FileMode.CreateNew, FileAccess.Write))
                 {
-                    // CreateNew throws if an output already exists; the caller skips this only
-                    // when both outputs exist.
-                    var local = new FileStream(name1, FileMode.CreateNew, FileAccess.Write);
-                    var remote = new FileStream(name2, FileMode.CreateNew, FileAccess.Write);
-
                     field.Read(riff, 0, riff.Length);
                     field.Read(fileSize, 0, fileSize.Length);
                     field.Read(WAVE, 0, WAVE.Length);

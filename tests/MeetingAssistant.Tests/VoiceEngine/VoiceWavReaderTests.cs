@@ -92,6 +92,44 @@ namespace MeetingAssistant.Tests.VoiceEngine
         }
 
         [Fact]
+        public void TwoRecordingsSplitAtOnceKeepTheirOwnHeadersAndSamples()
+        {
+            short[] left = new short[20000], right = new short[20000], other = new short[30000];
+            for (int i = 0; i < left.Length; i++)
+            {
+                left[i] = (short)i;
+                right[i] = (short)-i;
+            }
+            for (int i = 0; i < other.Length; i++)
+            {
+                other[i] = 7;
+            }
+            File.WriteAllBytes(Path.Combine(_folder, "a.wav"), StereoWav(left, right));
+            File.WriteAllBytes(Path.Combine(_folder, "b.wav"), StereoWav(other, other));
+
+            var first = System.Threading.Tasks.Task.Run(() => VoiceWavReader.WavFileSplit(Path.Combine(_folder, "a.wav"), Path.Combine(_folder, "a-local.wav"), Path.Combine(_folder, "a-remote.wav")));
+            var second = System.Threading.Tasks.Task.Run(() => VoiceWavReader.WavFileSplit(Path.Combine(_folder, "b.wav"), Path.Combine(_folder, "b-local.wav"), Path.Combine(_folder, "b-remote.wav")));
+
+            Assert.True(first.Result && second.Result);
+            AssertMono(File.ReadAllBytes(Path.Combine(_folder, "a-local.wav")), left);
+            AssertMono(File.ReadAllBytes(Path.Combine(_folder, "a-remote.wav")), right);
+            AssertMono(File.ReadAllBytes(Path.Combine(_folder, "b-local.wav")), other);
+        }
+
+        [Fact]
+        public void SplitFailsWhenAnOutputExistsAndLeavesTheOtherOutputFree()
+        {
+            string recording = Path.Combine(_folder, "meeting.wav");
+            File.WriteAllBytes(recording, StereoWav(new short[] { 1 }, new short[] { 2 }));
+            File.WriteAllBytes(Path.Combine(_folder, "remote.wav"), new byte[0]);
+
+            Assert.False(VoiceWavReader.WavFileSplit(recording, Path.Combine(_folder, "local.wav"), Path.Combine(_folder, "remote.wav")));
+            using (new FileStream(Path.Combine(_folder, "local.wav"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+            }
+        }
+
+        [Fact]
         public void SplitFailsWhenRecordingIsMissing()
         {
             Assert.False(VoiceWavReader.WavFileSplit(Path.Combine(_folder, "none.wav"), Path.Combine(_folder, "l.wav"), Path.Combine(_folder, "r.wav")));
