@@ -50,10 +50,9 @@ namespace SmartMeetingWatchDog
 		{
 			// 序列化日期格式
 			IsoDateTimeConverter dtConverter = new IsoDateTimeConverter();
-			// Dates are written as "yyyy-MM-dd HH:mm:ss", with no T separator, milliseconds or
-			// zone, so the reading helpers below, which use the ISO form with milliseconds and Z,
-			// expect a different layout.
-			dtConverter.DateTimeFormat = "yyyy-MM-dd HH:mm:ss";
+			// Dates are written in the ISO form with milliseconds and Z that the reading helpers
+			// below expect.
+			dtConverter.DateTimeFormat = "yyyy'-'MM'-'dd'T'HH':'mm':'ss.fff'Z'";
 			return JsonConvert.SerializeObject(obj, dtConverter);
 		}
 		#endregion

@@ -45,5 +45,15 @@ namespace MeetingAssistant.Tests.WatchDog
                 Marshal.FreeHGlobal(lParam);
             }
         }
+
+        [Fact]
+        public void ADateWrittenByToJsonIsReadBackByFromJson()
+        {
+            var sent = new Dictionary<string, DateTime> { ["time"] = new DateTime(2024, 5, 6, 7, 8, 9, 123) };
+
+            var read = JsonHelper.FromJson<Dictionary<string, DateTime>>(JsonHelper.ToJson(sent));
+
+            Assert.Equal(sent["time"], read["time"]);
+        }
     }
 }
