@@ -104,6 +104,33 @@ namespace MeetingAssistant.Tests.Devices
             Assert.Equal(DownloadedPath("sdk.dll"), Connecting("ConnectingDeviceSDKFilePath"));
         }
 
+        /// <summary>
+        /// ConcretDevice.Instance.UpdateVersion(sdk, firmware) with an SDK file that is no library:
+        /// the update fails, and the devices view hears so through ECallbackResult.
+        /// </summary>
+        [Fact]
+        public void AnUpdateThatFailsIsReportedAsFailed()
+        {
+            Type deviceType = typeof(CMSDevice).Assembly.GetType("Evritra.Voice.MeetingAssistant.Device.EvritraMeetingDevices.ConcretDevice");
+            var results = new System.Collections.Concurrent.BlockingCollection<bool>();
+            Action<bool, int, string> report = (isSuccess, code, text) => results.Add(isSuccess);
+            EventInfo resultEvent = deviceType.GetEvent("ECallbackResult");
+            Delegate handler = Delegate.CreateDelegate(resultEvent.EventHandlerType, report.Target, report.Method);
+            resultEvent.AddEventHandler(null, handler);
+            try
+            {
+                object device = deviceType.GetProperty("Instance").GetValue(null);
+                deviceType.GetMethod("UpdateVersion").Invoke(device, new object[] { Path.Combine(_temp, "sdk.dll"), Path.Combine(_temp, "fw.bin") });
+
+                Assert.True(results.TryTake(out bool isSuccess, TimeSpan.FromSeconds(30)));
+                Assert.False(isSuccess);
+            }
+            finally
+            {
+                resultEvent.RemoveEventHandler(null, handler);
+            }
+        }
+
         [Fact]
         public async Task AFirmwareOfTheListedSizeButAnotherHashIsDeletedAndNoInfoIsGiven()
         {

@@ -246,7 +246,8 @@ namespace Evritra.Voice.MeetingAssistant.Device.EvritraMeetingDevices
         }
         /// <summary>
         /// This starts the update on a thread-pool thread and returns at once. The outcome arrives
-        /// later through ECallbackResult.
+        /// later through ECallbackResult, from the library or, when the update fails here, with
+        /// code -1.
         /// </summary>
         public void UpdateVersion(string sdkPath, string fwPath)
         {
@@ -423,11 +424,13 @@ namespace Evritra.Voice.MeetingAssistant.Device.EvritraMeetingDevices
                 }
 
                 this.isUpdating = false;
+                HandlerError(-1, ex.Message);
             }
             return;
 
         ERROR_HANDLE:
             this.isUpdating = false;
+            HandlerError(-1, "update not started");
         }
         /// <summary>
         /// Referencing the three callback delegates every five seconds keeps them reachable while
