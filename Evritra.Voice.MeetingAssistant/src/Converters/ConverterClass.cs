@@ -65,17 +65,22 @@ namespace Evritra.Voice.MeetingAssistant.Converters
         }
 
         /// <summary>
-        /// Checked returns the parameter text. Unchecked, a null parameter or a non-bool value all
-        /// give an empty string, which is written back to the source.
+        /// Checked returns the parameter text. Unchecked leaves the source alone, as the option
+        /// checked instead writes its own text; a null parameter or a non-bool value give an
+        /// empty string, which is written back to the source.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            string result = "";
+            object result = "";
             try
             {
                 if ((bool)value && parameter != null)
                 {
                     result = $"{parameter}";
+                }
+                else if (!(bool)value)
+                {
+                    result = Binding.DoNothing;
                 }
             }
             catch (Exception e)
@@ -151,8 +156,9 @@ namespace Evritra.Voice.MeetingAssistant.Converters
             {
                 return Evritra.Voice.Common.VoiceSourceType.Speaker;
             }
-            // Any unchecked option, or an unknown parameter, writes Other back to the source.
-            return Evritra.Voice.Common.VoiceSourceType.Other;
+            // An unchecked option leaves the source to the option checked instead; an unknown
+            // parameter writes Other back to the source.
+            return (bool)value ? Evritra.Voice.Common.VoiceSourceType.Other : Binding.DoNothing;
         }
     }
 }
