@@ -82,12 +82,8 @@ namespace Evritra.Voice.MeetingAssistant.Views.EvritraID
                 _token = token;
                 Logger.Instance.Info(ClassName, "LoginWeb_NavigationStarting", "End and close window");
                 LoginCallback?.Invoke(_token, _wust, _cookieManger);
-                // Only a non-empty token marks the callback as done, so OnClosing reports again
-                // when no token was found.
-                if(!string.IsNullOrEmpty(_token))
-                {
-                    _isCallbackInvoked = true;
-                }
+                // The callback is done, with or without a token, so OnClosing does not report again.
+                _isCallbackInvoked = true;
 
                 // Closing here also deletes all cookies in OnClosing, after the callback has
                 // already received the cookie manager.
@@ -169,8 +165,8 @@ namespace Evritra.Voice.MeetingAssistant.Views.EvritraID
         /// <param name="e">CancelEventArgs.</param>
         protected override void OnClosing(CancelEventArgs e)
         {
-            // Closing reports once to the callback unless a token was already delivered, then
-            // clears the cookies; errors are logged so closing goes on.
+            // Closing reports once to the callback unless the redirect already did, then clears
+            // the cookies; errors are logged so closing goes on.
             base.OnClosing(e);
             try
             {
