@@ -393,6 +393,15 @@ namespace MeetingAssistantService
                     {
                         break;
                     }
+                case ChannelEvent.Disconnect:
+                    {
+                        // A client that has gone no longer receives messages.
+                        lock (this._registeredClientList)
+                        {
+                            this._registeredClientList.Remove(data as ClientContext);
+                        }
+                        break;
+                    }
                 case ChannelEvent.ServerCreateWorkerFailed:
                     {
                         break;
